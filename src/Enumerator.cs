@@ -1,0 +1,48 @@
+using System;
+using System.Collections;
+using System.Threading;
+
+namespace VLabResource
+{
+    /// <summary>
+    /// 枚举器
+    /// </summary>
+    internal sealed class Enumerator
+    {
+        /// <summary>
+        /// 线程执行
+        /// </summary>
+        /// <param name="func"></param>
+        /// <param name="complete"></param>
+        /// <returns></returns>
+        public static IEnumerator QueueThread(Func<object> func, Action<object> complete = null)
+        {
+            // A null func still calls complete, passing a new exception object as the result.
+            if (func == null)
+            {
+                complete?.Invoke(new System.Exception());
+                yield break;
+            }
+
+            // The worker thread sets isDown after storing result; the coroutine polls it once per
+            // step until then.
+            bool isDown = false;
+            object result = null;
+            new Thread(() =>
+            {
+                result = func.Invoke();
+                isDown = true;
+            })
+            { IsBackground = true }.Start();
+
+            while (!isDown)
+            {
+                // Yields one frame per step; complete runs on whatever thread drives this
+                // enumerator, not on the worker thread.
+                yield return null;
+            }
+
+            complete?.Invoke(result);
+        }
+    }
+}

@@ -1,0 +1,139 @@
+using System.Collections.Generic;
+using System.Text;
+
+namespace VLabResource
+{
+    static class StringHelper
+    {
+        public static string CutString(string str, int index)
+        {
+            if (string.IsNullOrEmpty(str))
+            {
+                LogUtility.LogError("[StringHelper] CutString: input string is empty or null.");
+                return string.Empty;
+            }
+            // Cuts only when the text is at least two characters longer than index. Example:
+            // "abcdef" with index 3 gives "abc...", while "abcd" stays as it is.
+            if (str.Length > index + 1)
+            {
+                str = str.Substring(0, index) + "...";
+            }
+            return str;
+        }
+
+        /// <summary>
+        /// A part that is not a number becomes 0 and is logged, so the array length always matches
+        /// the number of parts.
+        /// </summary>
+        public static int[] SplitInts(string str, string seperator)
+        {
+            if (string.IsNullOrEmpty(str))
+            {
+                LogUtility.LogError("[StringHelper] SplitInts: input string is empty or null.");
+                return null;
+            }
+            var strs = SplitStrings(str, seperator);
+            if (strs == null)
+            {
+                return null;
+            }
+            var ints = new int[strs.Length];
+            for (int i = 0; i < strs.Length; i++)
+            {
+                int value = 0;
+                if (!int.TryParse(strs[i], out value))
+                {
+                    LogUtility.LogError("[StringHelper] unrecognized int string:{0}", strs[i]);
+                }
+                ints[i] = value;
+            }
+            return ints;
+        }
+
+        public static double[] SplitDoubles(string str, string seperator)
+        {
+            if (string.IsNullOrEmpty(str))
+            {
+                LogUtility.LogError("[StringHelper] SplitDoubles: input string is empty or null.");
+                return null;
+            }
+            var strs = SplitStrings(str, seperator);
+            if (strs == null)
+            {
+                return null;
+            }
+            var ints = new double[strs.Length];
+            for (int i = 0; i < strs.Length; i++)
+            {
+                double value = 0;
+                if (!double.TryParse(strs[i], out value))
+                {
+                    LogUtility.LogError("[StringHelper] unrecognized double string:{0}", strs[i]);
+                }
+                ints[i] = value;
+            }
+            return ints;
+        }
+
+        public static string[] SplitStrings(string str, string seperator)
+        {
+            if (string.IsNullOrEmpty(str) || string.IsNullOrEmpty(seperator))
+            {
+                return null;
+            }
+            // Each character of seperator splits on its own. Empty parts are kept, so "1||2" with
+            // "|" gives three parts.
+            string[] strs = str.Split(seperator.ToCharArray());
+            if (strs == null || strs.Length < 1)
+            {
+                return null;
+            }
+            return strs;
+        }
+
+        public static string[] SplitStrings(string str, char[] seperator)
+        {
+            if (string.IsNullOrEmpty(str) || seperator == null || seperator.Length < 1)
+            {
+                return null;
+            }
+            string[] strs = str.Split(seperator);
+            if (strs == null || strs.Length < 1)
+            {
+                return null;
+            }
+            return strs;
+        }
+
+        public static string ConnectObjects<T>(ICollection<T> objects, string seperator)
+        {
+            if (objects == null || objects.Count < 1)
+            {
+                return string.Empty;
+            }
+            var sb = new StringBuilder();
+            foreach (var item in objects)
+            {
+                // Removing one character at the end assumes that seperator is exactly one
+                // character long.
+                sb.Append(item.ToString()).Append(seperator);
+            }
+            sb.Remove(sb.Length - 1, 1);
+            return sb.ToString();
+        }
+
+        public static List<string> ToStringList<T>(ICollection<T> objects)
+        {
+            if (objects == null || objects.Count < 1)
+            {
+                return null;
+            }
+            var strs = new List<string>();
+            foreach (var obj in objects)
+            {
+                strs.Add(obj.ToString());
+            }
+            return strs;
+        }
+    }
+}
