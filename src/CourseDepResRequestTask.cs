@@ -141,8 +141,8 @@ namespace VLabResource
         {
             isBPSDuringZipping = false;
             if (State == TaskState.Working) return true;
-            // Handling means the task has not been started yet, so resuming starts it.
-            if (State == TaskState.Handling) return Start();
+            // Idle means the task has not been started yet, so resuming starts it.
+            if (State == TaskState.Idle) return Start();
             // After the unzip, resuming either starts from the beginning, when no request was
             // created, or passes the resume on to the request.
             if (!isUnZipping)

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using VLabUnityHelpers;
 using VLabPlatform;
 using VLabInterface;
-using VLab.FileManager;
 
 namespace VLabResource
 {

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using Common.Utility;
 
 namespace VLabResource
 {

@@ -132,7 +132,7 @@ namespace VLabResource
                 return true;
 
             // Before Start there is no request ID; only the state is recorded.
-            if (State == TaskState.None)
+            if (State == TaskState.Idle)
             {
                 State = TaskState.Block;
                 return true;
@@ -150,7 +150,7 @@ namespace VLabResource
             if (State == TaskState.Pause)
                 return true;
 
-            if (State == TaskState.None)
+            if (State == TaskState.Idle)
             {
                 State = TaskState.Pause;
                 return true;
@@ -168,7 +168,7 @@ namespace VLabResource
             if (State == TaskState.Working)
                 return true;
 
-            if (State == TaskState.None)
+            if (State == TaskState.Idle)
             {
                 return Start();
             }
@@ -195,7 +195,7 @@ namespace VLabResource
             if (State == TaskState.Stop)
                 return true;
 
-            if (State == TaskState.None || State == TaskState.Finished)
+            if (State == TaskState.Idle || State == TaskState.Finished)
             {
                 State = TaskState.Stop;
                 return true;
@@ -214,7 +214,7 @@ namespace VLabResource
             this.priority = priority;
 
             // Priority is sent to the manager only after a request exists.
-            if (State != TaskState.None)
+            if (State != TaskState.Idle)
             {
                 context.WebRquestMr.SetPriority(rquestID, priorityLevel);
             }

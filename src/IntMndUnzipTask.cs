@@ -1,6 +1,6 @@
 using System;
-using VLab.FileManager;
 using VLab.ZipManager;
+using VLab.ZipManager.Single;
 using VLabInterface;
 
 namespace VLabResource
@@ -43,7 +43,7 @@ namespace VLabResource
 
             // State turns Working only after this call returns, so callbacks raised during the
             // call are ignored.
-            var returnStr = Single.Singleton<ZipManagerCore>.Instance.AsyncUnZipFile(zipFile, unzipDir, (progress) =>
+            var returnStr = ZipManagerCore.Instance.AsyncUnZipFile(zipFile, unzipDir, (progress) =>
             {
                 if (State != TaskState.Working)
                 {

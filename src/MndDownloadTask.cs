@@ -305,7 +305,7 @@ namespace VLabResource
         {
             // Progress is recorded silently while the task is not Working. A progress event also
             // clears a pending error.
-            if (State == TaskState.None || State == TaskState.Block || State == TaskState.Pause)
+            if (State == TaskState.Idle || State == TaskState.Block || State == TaskState.Pause)
             {
                 Progress = progress;
                 isErrorDuringIBP = false;
@@ -317,7 +317,7 @@ namespace VLabResource
 
         protected virtual void OnTaskFinished(object data)
         {
-            if (State == TaskState.None || State == TaskState.Block || State == TaskState.Pause)
+            if (State == TaskState.Idle || State == TaskState.Block || State == TaskState.Pause)
             {
                 // Delivered later by Start or Resume.
                 isFinishDuringIBP = true;
@@ -329,7 +329,7 @@ namespace VLabResource
 
         protected virtual void OnTaskError(VLabInterface.ErrorInfo errorInfo)
         {
-            if (State == TaskState.None || State == TaskState.Block || State == TaskState.Pause)
+            if (State == TaskState.Idle || State == TaskState.Block || State == TaskState.Pause)
             {
                 // The error is copied into `error` so it can be replayed later by Start or Resume.
                 if (error == null)

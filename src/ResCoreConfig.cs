@@ -82,7 +82,7 @@ namespace VLabResource
         /// <param name="runTimeMode">运行方式</param>
         /// <param name="applicationTag">应用名称</param>
         /// <param name="resourceQuality">资源质量</param>
-        public ResCoreConfig(string cfgFilePath, string shareCachePath, string resourcePath, string playerVersion, string engineVersion, string languageCode = LANG_CODE_ZH_CN, ServicePlatform servicePlatform = ServicePlatform.RaldeDor, RunTimeMode runTimeMode = RunTimeMode.Player, string applicationTag = null, int resourceQuality = 5)
+        public ResCoreConfig(string cfgFilePath, string shareCachePath, string resourcePath, string playerVersion, string engineVersion, string languageCode = LANG_CODE_ZH_CN, ServicePlatform servicePlatform = ServicePlatform.ModuleRaldeDor, RunTimeMode runTimeMode = RunTimeMode.Player, string applicationTag = null, int resourceQuality = 5)
         {
             // The constructor does not validate its inputs. Call CheckParamsIsValid before use.
             Refresh(cfgFilePath, shareCachePath, resourcePath, playerVersion, engineVersion, languageCode, servicePlatform, runTimeMode, applicationTag, resourceQuality);

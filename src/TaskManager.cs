@@ -324,7 +324,7 @@ namespace VLabResource
                 {
                     // Normal priority joins the end of the level; any other priority jumps to the
                     // front.
-                    if (priority == PeerPriority.PeerNormalPriority)     //  常规 --> 放到队尾
+                    if (priority == PeerPriority.Lowest)     //  常规 --> 放到队尾
                     {
                         tasks.Add(task);
                     }
