@@ -32,8 +32,9 @@ namespace VLabResource
         /// <param name="newEquipCfgPath"></param>
         public void Refresh(string newCompCfgPath, string newEquipCfgPath)
         {
-            // Refresh only appends and never clears the lists. Calling it twice duplicates the
-            // codes, and removed codes stay registered.
+            // Each refresh starts from empty, so only the codes of the new files stay registered.
+            compCodes.Clear();
+            equipCodes.Clear();
             InitCfgInfos(newCompCfgPath, compCodes);
             InitCfgInfos(newEquipCfgPath, equipCodes);
         }

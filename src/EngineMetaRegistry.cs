@@ -12,8 +12,7 @@ namespace VLabResource
     internal class EngineMetaRegistry
     {
         /// <summary>
-        /// Stays null when no meta has dependencies. Refresh appends to it rather than replacing
-        /// it.
+        /// Stays null when no meta has dependencies. Each Refresh builds it anew.
         /// </summary>
         public string ResourceCode { get; private set; }
 
@@ -28,9 +27,9 @@ namespace VLabResource
 
         public void Refresh(string metaPath)
         {
-            // Dependencies are cleared on each refresh, but ResourceCode is not, so repeated
-            // refreshes keep extending it.
+            // Dependencies and ResourceCode are cleared on each refresh.
             deps.Clear();
+            ResourceCode = null;
 
             var metas = ReadMetaFromConfig(metaPath);
 

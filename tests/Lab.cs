@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
+using System.Linq;
 using System.Threading;
 using Newtonsoft.Json;
 using VLabInterface;
@@ -87,6 +88,34 @@ namespace VLabResource.Tests
         public string Unpacked(string code, string file)
         {
             return Path.Combine(ResourceDir + code + PlatformHelper.PublishStandalone, file);
+        }
+
+        /// <summary>
+        /// Runs a job and gives its result.
+        /// </summary>
+        public static T Ask<T>(Action<Job<T>> call)
+        {
+            var job = new Job<T>();
+            call(job);
+            return job.Result;
+        }
+
+        /// <summary>
+        /// Runs a job that must fail and gives its error.
+        /// </summary>
+        public static ErrorInfo Refuse<T>(Action<Job<T>> call)
+        {
+            var job = new Job<T>();
+            call(job);
+            return job.Error;
+        }
+
+        /// <summary>
+        /// The codes of the records, sorted and joined with commas.
+        /// </summary>
+        public static string Codes(IEnumerable<ModuleRecord> records)
+        {
+            return records == null ? null : string.Join(",", records.Select(record => record.Code).OrderBy(code => code));
         }
     }
 
