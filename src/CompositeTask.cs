@@ -203,8 +203,9 @@ namespace VLabResource
         }
 
         /// <summary>
-        /// Completion fires once every subtask is Finished or Stop; a stopped subtask counts as
-        /// done, so the result list can be shorter than tasks.
+        /// Completion fires once every subtask is Finished or Stop, unless the composite has already
+        /// finished, stopped or failed; a stopped subtask counts as done, so the result list can be
+        /// shorter than tasks.
         /// </summary>
         protected virtual void SubTask_OnFinishedCallback(object data)
         {
@@ -212,7 +213,7 @@ namespace VLabResource
             {
                 datas.Add(data);
 
-                if (CalFinishTaskCount() >= tasks.Count)
+                if (CalFinishTaskCount() >= tasks.Count && State != TaskState.Finished && State != TaskState.Stop && State != TaskState.Error)
                 {
                     InvokeFinishedCallback(ResultData);
                 }

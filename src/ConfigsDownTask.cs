@@ -28,8 +28,8 @@ namespace VLabResource
         {
             var cList = response as ICollection<ModuleConfigData>;
 
-            // Only the ModuleConfigData items are kept from a mixed collection; other entries are
-            // dropped without an error.
+            // The ModuleConfigData items, and the items of each per-code answer list, are kept from a
+            // mixed collection; other entries are dropped without an error.
             if (cList == null && response is ICollection<object>)
             {
                 var os = response as ICollection<object>;
@@ -40,6 +40,11 @@ namespace VLabResource
                     {
                         cList.Add(o as ModuleConfigData);
                     } 
+                    else if (o is ICollection<ModuleConfigData>)
+                    {
+                        foreach (var cfgData in o as ICollection<ModuleConfigData>)
+                            cList.Add(cfgData);
+                    }
                 }
             }
 

@@ -23,7 +23,8 @@ namespace VLabResource
             }
 
             // Accepts both "C" and "C:\\"; a name like "C:" becomes "C::\\" and never matches.
-            if (!driveName.EndsWith(DRIVE_SUFFIX))
+            // A "/" root, as on Linux, is already a drive name.
+            if (!driveName.EndsWith(DRIVE_SUFFIX) && !driveName.EndsWith("/"))
             {
                 driveName += DRIVE_SUFFIX;
             }
@@ -52,7 +53,8 @@ namespace VLabResource
                 return 0;
             }
 
-            if (!driveName.EndsWith(DRIVE_SUFFIX))
+            // A "/" root, as on Linux, is already a drive name.
+            if (!driveName.EndsWith(DRIVE_SUFFIX) && !driveName.EndsWith("/"))
             {
                 driveName += DRIVE_SUFFIX;
             }

@@ -14,8 +14,8 @@ namespace VLabResource
         protected InstallationInfo instInfo = new InstallationInfo();
 
         /// <summary>
-        /// Same layout as the other dependency tasks, except that installation dependencies are not
-        /// supported.
+        /// Same layout as the other dependency tasks: the main installation, its dependencies, then the
+        /// language pack.
         /// </summary>
         public InstallationDepDownTask(IVLabResContext context, ModuleInstallationData instData, int timeOut, string storeDir, bool downDepRes = true, bool downLangPkg = true, Action<float> progressCallback = null, Action<object> finishedCallback = null, Action<ErrorInfo> errorCallback = null)
             : base(context, null, progressCallback, finishedCallback, errorCallback)
@@ -42,7 +42,7 @@ namespace VLabResource
 
             // 依赖资源下载任务
             if (downDepRes && instData.ModuleData != null)
-                throw new NotImplementedException("DependentInfos for instData Not Implemented.");
+                AddDepDownTasks(instData.ModuleData.Dependencies, timeOut, storeDir);
 
             // 语言包下载任务
             if (downLangPkg)

@@ -133,8 +133,9 @@ namespace VLabResource
         }
 
         /// <summary>
-        /// Returns false only for a null task or empty key; a second task with an existing key is
-        /// not stored, only its callbacks and referrer are attached to the download already held.
+        /// Returns false only for a null task or empty key; a second task with the key of a download
+        /// still held and not finished or stopped is not stored, only its callbacks and referrer are
+        /// attached to that download. A finished or stopped one is replaced.
         /// </summary>
         public bool AddTask(IIntMndDownTask task, string relateTaskGuid,
             Action<float> progressCallback = null, Action<object> finishedCallback = null, Action<ErrorInfo> errorCallback = null)
@@ -144,7 +145,8 @@ namespace VLabResource
                 return false;
             }
 
-            if (mndTasks.ContainsKey(task.Key))
+            IIntMndDownTask held;
+            if (mndTasks.TryGetValue(task.Key, out held) && held.State != TaskState.Finished && held.State != TaskState.Stop)
             {
                 mndTasks[task.Key].AddCallback(progressCallback, finishedCallback, errorCallback);
 
@@ -155,6 +157,7 @@ namespace VLabResource
             }
             else
             {
+                RemoveMndTask(task.Key);
                 task.AddCallback(progressCallback, finishedCallback, errorCallback);
                 AddMndTask(task, relateTaskGuid);
             }

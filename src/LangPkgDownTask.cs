@@ -143,7 +143,8 @@ namespace VLabResource
             }
 
             bool hr = proxyTask.Start();
-            if (hr)
+            // A proxy that finished or failed during Start has already set this task's state.
+            if (hr && State != TaskState.Finished && State != TaskState.Error)
             {
                 this.State = TaskState.Working;
             }

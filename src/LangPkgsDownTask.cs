@@ -96,7 +96,8 @@ namespace VLabResource
             if (pkgDatas == null || pkgDatas.Count == 0)  // 结果为空。
             {
                 // 期望请求的列表也为空或null，表示即本身就无需请求语言包（一般非自定义语言包的语言码）。
-                if (requestItems == null || requestItems.Count == 0)
+                // A drug without a pack has had its language file written from its catalogue data.
+                if (requestItems == null || requestItems.Count == 0 || isForDrug)
                 {
                     InvokeProgressCallback(1.0f);
                     InvokeFinishedCallback(ResultData);

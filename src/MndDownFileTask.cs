@@ -39,7 +39,7 @@ namespace VLabResource
             , Action<float> progressCallback = null
             , Action<object> finishedCallback = null
             , Action<VLabInterface.ErrorInfo> errorCallback = null)
-            : base(context, data.PackageUrl, timeOut, null)
+            : base(context, data.PackageUrl, timeOut, null, null, progressCallback, finishedCallback, errorCallback)
         {
             IntMndDownTask intMndDown = new IntMndDownTask(context, data, timeOut);
             IntMndTask = intMndDown;
@@ -54,7 +54,7 @@ namespace VLabResource
            , Action<float> progressCallback = null
            , Action<object> finishedCallback = null
            , Action<VLabInterface.ErrorInfo> errorCallback = null)
-           : base(context, data.PackageUrl, timeOut, null)
+           : base(context, data.PackageUrl, timeOut, null, null, progressCallback, finishedCallback, errorCallback)
         {
             IntMndDownTask intMndDown = new IntMndDownTask(context, data, timeOut);
             IntMndTask = intMndDown;

@@ -12,23 +12,20 @@ namespace VLabResource
     {
         protected string unZipDir;
 
-        /// <summary>
-        /// The callback parameters are not passed to the base, which is given nulls.
-        /// </summary>
         public MndDownUnzipTask(IVLabResContext context, string url, int timeOut, string unZipDir, Action<float> progressCallback = null, Action<object> finishedCallback = null, Action<ErrorInfo> errorCallback = null)
-            : base(context, url, timeOut, null, null, null, null, null)
+            : base(context, url, timeOut, null, null, progressCallback, finishedCallback, errorCallback)
         {
             this.unZipDir = unZipDir;
         }
 
         public MndDownUnzipTask(IVLabResContext context, AbstractModuleData data, int timeOut, string unZipDir, Action<float> progressCallback = null, Action<object> finishedCallback = null, Action<ErrorInfo> errorCallback = null)
-            : base(context, data, timeOut, null, null, null)
+            : base(context, data, timeOut, progressCallback, finishedCallback, errorCallback)
         {
             this.unZipDir = unZipDir;
         }
 
         public MndDownUnzipTask(IVLabResContext context, AbstractLanguagePkgModuleData data, int timeOut, string unZipDir, Action<float> progressCallback = null, Action<object> finishedCallback = null, Action<ErrorInfo> errorCallback = null)
-            : base(context, data, timeOut, null, null, null)
+            : base(context, data, timeOut, progressCallback, finishedCallback, errorCallback)
         {
             this.unZipDir = unZipDir;
         }

@@ -37,9 +37,12 @@ namespace VLabResource.Tests
             File.WriteAllText(Path.Combine(ConfigDir, "ModuleServices.json"), "{\"Catalogue\": \"catalogue.json\"}");
         }
 
-        public IVLabResourceCore Core(ServicePlatform platform = ServicePlatform.ModuleRaldeDor, string language = "zh_CN")
+        /// <summary>
+        /// A core over the lab; another resource folder still shares the lab's cache.
+        /// </summary>
+        public IVLabResourceCore Core(ServicePlatform platform = ServicePlatform.ModuleRaldeDor, string language = "zh_CN", string resourceDir = null)
         {
-            return VLabResourceFactory.CreateCore(new ResCoreConfig(ConfigDir, CacheDir, ResourceDir, "1.0.0", "2.0.0", language, platform));
+            return VLabResourceFactory.CreateCore(new ResCoreConfig(ConfigDir, CacheDir, resourceDir ?? ResourceDir, "1.0.0", "2.0.0", language, platform));
         }
 
         /// <summary>
