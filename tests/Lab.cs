@@ -83,6 +83,20 @@ namespace VLabResource.Tests
             return new { code, name = "Name of " + code, version, releaseNum = 1, package = Zip(code + "-" + version, code + ".txt", code + " " + version), dependencies };
         }
 
+        /// <summary>
+        /// Writes a course: a .lab zip, named after the lab, holding main.raldedor.
+        /// </summary>
+        public string Course(string mainRaldedor)
+        {
+            string course = Path.Combine(Root, Path.GetFileName(Root) + ".lab");
+            using (var archive = ZipFile.Open(course, ZipArchiveMode.Create))
+            using (var writer = new StreamWriter(archive.CreateEntry("main.raldedor").Open()))
+            {
+                writer.Write(mainRaldedor);
+            }
+            return course;
+        }
+
         public static object Dependency(string code, string resourceType, string version = "1.0.0")
         {
             return new { Code = code, ResourceType = resourceType, Version = version };
