@@ -101,7 +101,7 @@ namespace VLabResource
 
         public override bool Block()
         {
-            if (State == TaskState.Block)
+            if (State == TaskState.Block || State == TaskState.Finished)
             {
                 return true;
             }
@@ -120,7 +120,7 @@ namespace VLabResource
 
         public override bool Pause()
         {
-            if (State == TaskState.Pause)
+            if (State == TaskState.Pause || State == TaskState.Finished)
             {
                 return true;
             }
@@ -143,7 +143,7 @@ namespace VLabResource
         /// </summary>
         public override bool Resume()
         {
-            if (State == TaskState.Working)
+            if (State == TaskState.Working || State == TaskState.Finished)
             {
                 return true;
             }

@@ -58,6 +58,8 @@ namespace VLabResource
             }
 
             isUnZipping = true;
+            // Working before the call, since the unzip calls back from another thread.
+            State = TaskState.Working;
 
             ZipManagerCore.Instance.AsyncUnZipFile(coursePath, unZipDir, null,
                 (dir) =>
@@ -93,17 +95,12 @@ namespace VLabResource
                     InvokeErrorCallback(SystemCoder.ResolveInfo(error));
                 });
 
-            // An error reported synchronously during the unzip call has already set State, so it
-            // is returned as is.
+            // An error reported during the unzip call has already set State, so it is returned as
+            // is.
             if (State == TaskState.Error)
             {
                 return false;
             }
-            if (State == TaskState.Finished)
-            {
-                return true;
-            }
-            State = TaskState.Working;
             return true;
         }
 
@@ -140,7 +137,7 @@ namespace VLabResource
         public override bool Resume()
         {
             isBPSDuringZipping = false;
-            if (State == TaskState.Working) return true;
+            if (State == TaskState.Working || State == TaskState.Finished) return true;
             // Idle means the task has not been started yet, so resuming starts it.
             if (State == TaskState.Idle) return Start();
             // After the unzip, resuming either starts from the beginning, when no request was

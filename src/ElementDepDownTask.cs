@@ -83,7 +83,7 @@ namespace VLabResource
 
         public override bool Block()
         {
-            if (State == TaskState.Block)
+            if (State == TaskState.Block || State == TaskState.Finished)
                 return true;
 
             if (current == null || !current.Block())
@@ -95,7 +95,7 @@ namespace VLabResource
 
         public override bool Pause()
         {
-            if (State == TaskState.Pause)
+            if (State == TaskState.Pause || State == TaskState.Finished)
                 return true;
 
             if (current == null || !current.Pause())
@@ -107,7 +107,7 @@ namespace VLabResource
 
         public override bool Resume()
         {
-            if (State == TaskState.Working)
+            if (State == TaskState.Working || State == TaskState.Finished)
                 return true;
 
             if (current == null || !current.Resume())

@@ -12,26 +12,34 @@ namespace VLabResource
         protected bool isRequesting = false;
         /// <summary>
         /// These states are only flags here; a request already under way is not cancelled and its
-        /// result is dropped by OnRequestFinished or OnRequestError.
+        /// result is dropped by OnRequestFinished or OnRequestError. A finished request stays
+        /// finished.
         /// </summary>
         public override bool Block()
         {
-            State = TaskState.Block;
+            if (State != TaskState.Finished)
+            {
+                State = TaskState.Block;
+            }
             return true;
         }
 
         public override bool Pause()
         {
-            State = TaskState.Pause;
+            if (State != TaskState.Finished)
+            {
+                State = TaskState.Pause;
+            }
             return true;
         }
 
         /// <summary>
-        /// A request cannot continue from where it left off, so resuming starts it again.
+        /// A request cannot continue from where it left off, so resuming an unfinished one starts it
+        /// again.
         /// </summary>
         public override bool Resume()
         {
-            return Start();
+            return State == TaskState.Finished || Start();
         }
 
         public override bool Stop()

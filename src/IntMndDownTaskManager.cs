@@ -57,10 +57,13 @@ namespace VLabResource
 
         /// <summary>
         /// Runs on the background thread and walks mndTaskKeys by index; each removal shrinks the
-        /// list, so i is stepped back to avoid skipping the next key.
+        /// list, so i is stepped back to avoid skipping the next key. The collections are read and
+        /// changed only under the lock, which is not held while a task is started or resumed, so
+        /// that its callbacks run outside it.
         /// </summary>
         private void DispatchTasks()
         {
+            lock (locker)
             for (int i = 0; i < mndTaskKeys.Count; i++)
             {
                 string key = mndTaskKeys[i];
@@ -146,6 +149,7 @@ namespace VLabResource
             }
 
             IIntMndDownTask held;
+            lock (locker)
             if (mndTasks.TryGetValue(task.Key, out held) && held.State != TaskState.Finished && held.State != TaskState.Stop)
             {
                 mndTasks[task.Key].AddCallback(progressCallback, finishedCallback, errorCallback);
@@ -171,21 +175,26 @@ namespace VLabResource
         /// </summary>
         public bool StartTask(string key, string relateTaskGuid)
         {
+            IIntMndDownTask task = null;
+            lock (locker)
             if (mndTasks.ContainsKey(key))
             {
                 if (!mndTaskActiveRefers[key].Contains(relateTaskGuid))
                 {
                     mndTaskActiveRefers[key].Add(relateTaskGuid);
                 }
-                IIntMndDownTask task = mndTasks[key];
-                if (task.State == TaskState.Idle)
-                {
-                    return task.Start();
-                }
-                return task.Resume();
+                task = mndTasks[key];
             }
 
-            return false;
+            if (task == null)
+            {
+                return false;
+            }
+            if (task.State == TaskState.Idle)
+            {
+                return task.Start();
+            }
+            return task.Resume();
         }
 
         /// <summary>
@@ -194,6 +203,7 @@ namespace VLabResource
         /// </summary>
         public bool BlockTask(string key, string relateTaskGuid)
         {
+            lock (locker)
             if (mndTasks.ContainsKey(key))
             {
                 mndTaskActiveRefers[key].Remove(relateTaskGuid);
@@ -215,6 +225,7 @@ namespace VLabResource
         /// </summary>
         public bool PauseTask(string key, string relateTaskGuid)
         {
+            lock (locker)
             if (mndTasks.ContainsKey(key))
             {
                 mndTaskActiveRefers[key].Remove(relateTaskGuid);
@@ -230,15 +241,17 @@ namespace VLabResource
 
         public bool ResumeTask(string key, string relateTaskGuid)
         {
+            IIntMndDownTask task = null;
+            lock (locker)
             if (mndTasks.ContainsKey(key))
             {
                 if (!mndTaskActiveRefers[key].Contains(relateTaskGuid))
                 {
                     mndTaskActiveRefers[key].Add(relateTaskGuid);
                 }
-                return mndTasks[key].Resume();
+                task = mndTasks[key];
             }
-            return false;
+            return task != null && task.Resume();
         }
 
         /// <summary>
@@ -248,6 +261,7 @@ namespace VLabResource
         public bool RemoveTask(string key, string relateTaskGuid,
             Action<float> progressCallback = null, Action<object> finishedCallback = null, Action<ErrorInfo> errorCallback = null)
         {
+            lock (locker)
             if (mndTasks.ContainsKey(key))
             {
                 mndTasks[key].RemoveCallback(progressCallback, finishedCallback, errorCallback);
@@ -260,6 +274,7 @@ namespace VLabResource
 
         public bool SetTaskPriority(string key, int priorityLevel, PeerPriority priority)
         {
+            lock (locker)
             if (mndTasks.ContainsKey(key))
             {
                 mndTasks[key].OnPriorityChanged(priorityLevel, priority);

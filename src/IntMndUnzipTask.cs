@@ -41,8 +41,9 @@ namespace VLabResource
             }
             isUnZipping = true;
 
-            // State turns Working only after this call returns, so callbacks raised during the
-            // call are ignored.
+            // State turns Working before the call, since the callbacks come from another thread and
+            // may arrive before it returns.
+            State = TaskState.Working;
             var returnStr = ZipManagerCore.Instance.AsyncUnZipFile(zipFile, unzipDir, (progress) =>
             {
                 if (State != TaskState.Working)
@@ -84,11 +85,11 @@ namespace VLabResource
                 InvokeErrorCallback(SystemCoder.ResolveInfo(error));
             });
 
-            // An empty return leaves State unchanged, so the callbacks are then ignored, yet Start
-            // still returns true.
-            if (!string.IsNullOrEmpty(returnStr))
+            // An empty return means the unzip did not start: State goes back to Idle, so callbacks are
+            // ignored, yet Start still returns true.
+            if (string.IsNullOrEmpty(returnStr))
             {
-                State = TaskState.Working;
+                State = TaskState.Idle;
             }
 
             return true;

@@ -158,7 +158,7 @@ namespace VLabResource
         public override bool Block()
         {
             bool b = proxyTask.Block();
-            if (b)
+            if (b && State != TaskState.Finished)
             {
                 this.State = TaskState.Block;
             }
@@ -168,7 +168,7 @@ namespace VLabResource
         public override bool Pause()
         {
             bool b = proxyTask.Pause();
-            if (b)
+            if (b && State != TaskState.Finished)
             {
                 this.State = TaskState.Pause;
             }
@@ -178,7 +178,7 @@ namespace VLabResource
         public override bool Resume()
         {
             bool b = proxyTask.Resume();
-            if (b)
+            if (b && State != TaskState.Finished)
             {
                 this.State = TaskState.Working;
             }

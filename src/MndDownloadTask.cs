@@ -87,8 +87,9 @@ namespace VLabResource
                 InvokeErrorCallback(new VLabInterface.ErrorInfo(VLabInterface.ErrorCode.EnterDataError, errorMessage));
                 return false;
             }
-            // The manager may call back synchronously inside StartTask. The checks below catch a
-            // finish or error that happened during this call before State is set to Working.
+            // State is set to Working before StartTask so that callbacks, synchronous or from another
+            // thread, fire directly instead of being recorded.
+            State = TaskState.Working;
             if (!context.MndTaskMr.StartTask(IntMndTask.Key, GUID))
             {
                 string errorMessage = string.Format("Start task failed, url is {0}", Url);
@@ -106,27 +107,12 @@ namespace VLabResource
                 return true;
             }
 
-            // State is still None during StartTask, so a synchronous finish is only recorded as a
-            // flag and must be delivered here.
-            if (isFinishDuringIBP)
-            {
-                InvokeProgressCallback(1.0f);
-                InvokeFinishedCallback(ResultData);
-                return true;
-            }
-            if (isErrorDuringIBP)
-            {
-                InvokeErrorCallback(error);
-                return false;
-            }
-
-            State = TaskState.Working;
             return true;
         }
 
         public override bool Block()
         {
-            if (State == TaskState.Block)
+            if (State == TaskState.Block || State == TaskState.Finished)
             {
                 return true;
             }
@@ -139,7 +125,7 @@ namespace VLabResource
 
         public override bool Pause()
         {
-            if (State == TaskState.Pause)
+            if (State == TaskState.Pause || State == TaskState.Finished)
             {
                 return true;
             }
@@ -158,7 +144,7 @@ namespace VLabResource
 
         public override bool Resume()
         {
-            if (State == TaskState.Working)
+            if (State == TaskState.Working || State == TaskState.Finished)
             {
                 return true;
             }
@@ -247,9 +233,10 @@ namespace VLabResource
                 return false;
             }
 
-            // The OnTask* handlers are removed, which are the ones the copy stage registers. The
-            // download stage registered the OnMndTask* handlers.
+            // The OnTask* handlers are the ones the copy or unzip stage registers, the OnMndTask*
+            // handlers the ones the download stage registers; both are removed.
             context.MndTaskMr.RemoveTask(IntMndTask.Key, GUID, OnTaskProgress, OnTaskFinished, OnTaskError);
+            context.MndTaskMr.RemoveTask(IntMndTask.Key, GUID, OnMndTaskProgress, OnMndTaskFinished, OnMndTaskError);
             State = TaskState.Stop;
             return true;
         }

@@ -91,7 +91,7 @@ namespace VLabResource
         /// </summary>
         public override bool Resume()
         {
-            if (requestTask.State == TaskState.Finished)
+            if (requestTask.State == TaskState.Finished || State == TaskState.Finished)
             {
                 return base.Resume();
             }

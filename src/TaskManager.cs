@@ -3,6 +3,7 @@ using VLabInterface;
 using System.Threading;
 using System;
 using VLabPlatform.Single;
+using System.Runtime.CompilerServices;
 
 namespace VLabResource
 {
@@ -61,9 +62,10 @@ namespace VLabResource
         }
 
         /// <summary>
-        /// Runs every 200 ms on the background thread; these collections are not locked, so callers
-        /// on other threads race with this loop.
+        /// Runs every 200 ms on the background thread. It and the public methods hold this
+        /// manager's lock, so callers on other threads wait for the pass to end.
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private void DispatchTasks()
         {
             if (isPauseAll)
@@ -303,6 +305,7 @@ namespace VLabResource
         /// A duplicate GUID at the same level returns false; a new level is inserted and the level
         /// list re-sorted to keep ascending order.
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public bool AddTask(ITask task, int priorityLevel, PeerPriority priority)
         {
             if (task == null)
@@ -347,6 +350,7 @@ namespace VLabResource
             }
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public bool PauseTask(string taskID)
         {
             foreach (var priority in taskDic.Keys)
@@ -371,6 +375,7 @@ namespace VLabResource
             return false;
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public bool PauseTasks(int priorityLevel)
         {
             if (!pausePrioritys.Contains(priorityLevel))
@@ -392,6 +397,7 @@ namespace VLabResource
             return true;
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public bool PauseTasks()
         {
             isPauseAll = true;
@@ -409,6 +415,7 @@ namespace VLabResource
             return true;
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public bool ResumeTask(string taskID)
         {
             foreach (var priority in taskDic.Keys)
@@ -429,6 +436,7 @@ namespace VLabResource
             return false;
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public bool ResumeTasks(int priorityLevel)
         {
             if (pausePrioritys.Contains(priorityLevel))
@@ -451,6 +459,7 @@ namespace VLabResource
             return false;
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public bool ResumeTasks()
         {
             isPauseAll = false;
@@ -472,6 +481,7 @@ namespace VLabResource
         /// Stops the task before removing it so it does not keep running outside the queue; an
         /// unknown ID still returns true.
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public bool RemoveTask(string taskID)   //  正在运行的任务stop,为了能让任务停止 还得StopTask(内存查询)
         {
             foreach (var priority in taskDic.Keys)
@@ -496,6 +506,7 @@ namespace VLabResource
         /// <summary>
         /// Removes the whole level at once and reports every removed GUID in one callback.
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public bool RemoveTasks(int priorityLevel)
         {
             if (priorityList.Contains(priorityLevel))
@@ -517,6 +528,7 @@ namespace VLabResource
             return true;
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public bool RemoveTasks()
         {
             List<string> removeTaskIds = new List<string>();
@@ -536,6 +548,7 @@ namespace VLabResource
             return true;
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public bool AddCallbackToTask<T>(string taskID, Action<float> progressCallback = null, Action<T> finishedCallback = null, Action<ErrorInfo> errorCallback = null)
         {
             foreach (int priority in taskDic.Keys)
@@ -553,6 +566,7 @@ namespace VLabResource
             return false;
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public bool RemoveCallbackFromTask<T>(string taskID, Action<float> progressCallback = null, Action<T> finishedCallback = null, Action<ErrorInfo> errorCallback = null)
         {
             foreach (int priority in taskDic.Keys)
@@ -568,11 +582,13 @@ namespace VLabResource
             return false;
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void RegisterRemoveTaskCallback(Action<ICollection<string>> callback)
         {
             onRemoveTaskCallback += callback;
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void UnregisterRemoveTaskCallback(Action<ICollection<string>> callback)
         {
             onRemoveTaskCallback -= callback;
@@ -581,6 +597,7 @@ namespace VLabResource
         /// <summary>
         /// Moves the task to a new level; if AddTask fails the task is left in neither level.
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public bool SetTaskPriority(string taskID, int priorityLevel, PeerPriority priority)
         {
             foreach (int key in taskDic.Keys)
@@ -597,6 +614,7 @@ namespace VLabResource
             return false;
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public bool CheckErrorTaskCanResume(string taskID)
         {
             foreach (int key in taskDic.Keys)

@@ -292,14 +292,14 @@ namespace VLabResource.Tests
             string elsewhere = Path.Combine(lab.Root, "elsewhere");
             var job = new Job<ModuleDepResDownInfo>();
 
-            core.DownloadVagueResByCodes(1, Low, 30, new[] { "C1", "E1" }, new[] { "D1" }, job.OnProgress, job.OnFinished, job.OnError);
             var toDir = Ask<ModuleDepResDownInfo>(j => core.DownloadVagueResByCodesToDir(1, Low, 30, new[] { "E1" }, null, elsewhere, null, j.OnFinished, j.OnError));
+            core.DownloadVagueResByCodes(1, Low, 30, new[] { "C1", "E1" }, new[] { "D1" }, job.OnProgress, job.OnFinished, job.OnError);
 
-            Assert.Equal(1f, job.Progress);
-            Assert.Equal(("C1", "E1", "D1"), (job.Result.depCmps.Single().code, job.Result.depEquips.Single().code, job.Result.depDrugs.Single().code));
-            Assert.True(File.Exists(lab.Unpacked("D1", "D1.txt")));
             Assert.Equal(Path.Combine(elsewhere, "E1_pc"), toDir.depEquips.Single().unpackDir);
             Assert.True(File.Exists(Path.Combine(elsewhere, "E1_pc", "E1.txt")));
+            Assert.Equal(("C1", "E1", "D1"), (job.Result.depCmps.Single().code, job.Result.depEquips.Single().code, job.Result.depDrugs.Single().code));
+            Assert.Equal(1f, job.Progress);
+            Assert.True(File.Exists(lab.Unpacked("D1", "D1.txt")));
             Assert.Equal(DownResSource.ReturnFromCache, Ask<ModuleDepResDownInfo>(j => lab.Core().DownloadVagueResByCodes(1, Low, 30, null, new[] { "D1" }, null, j.OnFinished, j.OnError)).depDrugs.Single().source);
             Assert.Equal(ErrorCode.InvalidParameter, Refuse<ModuleDepResDownInfo>(j => core.DownloadVagueResByCodes(1, Low, 30, new string[0], null, null, j.OnFinished, j.OnError)).errorCode);
         }
