@@ -14,8 +14,8 @@ namespace VLabResource
         protected InstallationInfo instInfo = new InstallationInfo();
 
         /// <summary>
-        /// Same layout as the other dependency tasks: the main installation, its dependencies, then the
-        /// language pack.
+        /// Same layout as the other dependency tasks: the main installation, its dependencies,
+        /// then the language pack.
         /// </summary>
         public InstallationDepDownTask(IVLabResContext context, ModuleInstallationData instData, int timeOut, string storeDir, bool downDepRes = true, bool downLangPkg = true, Action<float> progressCallback = null, Action<object> finishedCallback = null, Action<ErrorInfo> errorCallback = null)
             : base(context, null, progressCallback, finishedCallback, errorCallback)
