@@ -106,6 +106,9 @@ namespace VLabPlatform
 
     #region package and meta descriptors
 
+    // The catalogue's fields are set by JSON deserialization.
+#pragma warning disable CS0649
+
     /// <summary>
     /// A module package as the catalogue lists it; PackageUrl is absolute once the catalogue is read.
     /// </summary>
@@ -168,6 +171,8 @@ namespace VLabPlatform
         [JsonProperty("language")]
         internal string language;
     }
+
+#pragma warning restore CS0649
 
     public abstract class AbstractLanguagePkgModuleData
     {
