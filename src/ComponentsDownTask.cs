@@ -51,15 +51,15 @@ namespace VLabResource
             // goes through.
             if (requestCodes != null && cList.Count < requestCodes.Count)
             {
+                var noRequestedCodes = new List<string>(requestCodes);
                 if (cList != null)
                 {
-                    // This changes the caller's code list in place, leaving only the codes the
-                    // server did not return for the error message.
+                    // The returned codes come off a copy, so the caller's codes stay as given.
                     foreach (var cmpData in cList)
-                        requestCodes.Remove(cmpData.Code);
+                        noRequestedCodes.Remove(cmpData.Code);
                 }
 
-                var no_requested_desc = GetNoRequestedDesc("Component", requestCodes);
+                var no_requested_desc = GetNoRequestedDesc("Component", noRequestedCodes);
                 InvokeErrorCallback(new ErrorInfo(ErrorCode.RemoteResourceInvalid, no_requested_desc));
                 return;
             }

@@ -70,15 +70,15 @@ namespace VLabResource
             // task fails.
             if (requestCodes != null && cList.Count < requestCodes.Count)
             {
+                var noRequestedCodes = new List<string>(requestCodes);
                 if (cList != null)
                 {
-                    // This removes the returned codes from the caller's list, so the error names
-                    // only the missing ones.
+                    // The returned codes come off a copy, so the caller's codes stay as given.
                     foreach (var cfgData in cList)
-                        requestCodes.Remove(cfgData.Code);
+                        noRequestedCodes.Remove(cfgData.Code);
                 }
 
-                var no_requested_desc = GetNoRequestedDesc("Config", requestCodes);
+                var no_requested_desc = GetNoRequestedDesc("Config", noRequestedCodes);
                 InvokeErrorCallback(new ErrorInfo(ErrorCode.RemoteResourceInvalid, no_requested_desc));
                 return;
             }

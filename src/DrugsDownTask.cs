@@ -50,15 +50,15 @@ namespace VLabResource
             // arrive.
             if (requestCodes != null && dList.Count < requestCodes.Count)
             {
+                var noRequestedCodes = new List<string>(requestCodes);
                 if (dList != null)
                 {
-                    // The caller's code list is reduced to the missing codes, so it is changed
-                    // after this call.
+                    // The returned codes come off a copy, so the caller's codes stay as given.
                     foreach (var drugData in dList)
-                        requestCodes.Remove(drugData.Code);
+                        noRequestedCodes.Remove(drugData.Code);
                 }
 
-                var no_requested_desc = GetNoRequestedDesc("Drug", requestCodes);
+                var no_requested_desc = GetNoRequestedDesc("Drug", noRequestedCodes);
                 InvokeErrorCallback(new ErrorInfo(ErrorCode.RemoteResourceInvalid, no_requested_desc));
                 return;
             }

@@ -43,13 +43,14 @@ namespace VLabResource
 
             if (requestCodes != null && iList.Count < requestCodes.Count)
             {
+                var noRequestedCodes = new List<string>(requestCodes);
                 if (iList != null)
                 {
                     foreach (var installData in iList)
-                        requestCodes.Remove(installData.Code);
+                        noRequestedCodes.Remove(installData.Code);
                 }
 
-                var no_requested_desc = GetNoRequestedDesc("Installation", requestCodes);
+                var no_requested_desc = GetNoRequestedDesc("Installation", noRequestedCodes);
                 InvokeErrorCallback(new ErrorInfo(ErrorCode.RemoteResourceInvalid, no_requested_desc));
                 return;
             }

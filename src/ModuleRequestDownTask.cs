@@ -42,6 +42,8 @@ namespace VLabResource
                 return false;
             }
 
+            State = TaskState.Working;
+
             if (!requestTask.Start())
             {
                 return false;
@@ -56,8 +58,6 @@ namespace VLabResource
             {
                 return true;
             }
-
-            State = TaskState.Working;
 
             return true;
         }

@@ -225,6 +225,25 @@ namespace VLabResource.Tests
         }
 
         [Fact]
+        public void CodesAsAnArrayWithAnUnknownCodeNameIt()
+        {
+            var lab = new Lab();
+            lab.Catalogue(new { components = new[] { lab.Module("C2") }, drugs = new[] { lab.Module("D2") }, installations = new[] { lab.Module("I2") }, configs = new[] { lab.Module("T2") } });
+            var core = lab.Core();
+
+            var errors = new[]
+            {
+                Refuse<List<ComponentInfo>>(j => core.DownloadComponentsByCodes(1, Low, 30, new[] { "C2", "C99" }, null, j.OnFinished, j.OnError)),
+                Refuse<List<DrugResInfo>>(j => core.DownloadDrugsByCodes(1, Low, 30, new[] { "D2", "D99" }, null, j.OnFinished, j.OnError)),
+                Refuse<List<InstallationInfo>>(j => core.DownloadInstallationsByCodes(1, Low, 30, new[] { "I2", "I99" }, null, j.OnFinished, j.OnError)),
+                Refuse<List<ConfigResInfo>>(j => core.DownloadConfigsByCodes(1, Low, 30, new[] { "T2", "T99" }, null, j.OnFinished, j.OnError)),
+            };
+
+            Assert.All(errors, error => Assert.Equal(ErrorCode.RemoteResourceInvalid, error.errorCode));
+            Assert.Equal("C99,D99,I99,T99", string.Join(",", errors.Select(error => error.errorMessage.Split(':')[1].Trim())));
+        }
+
+        [Fact]
         public void ResourcesLandByCodeAndVersion()
         {
             var lab = new Lab();

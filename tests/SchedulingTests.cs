@@ -135,6 +135,20 @@ namespace VLabResource.Tests
         }
 
         [Fact]
+        public void DownloadAddedWhileItsLevelIsPausedFinishesOnceWhenResumed()
+        {
+            lab.Catalogue(new { components = new[] { lab.Module("C1") } });
+            var job = new Job<List<ComponentInfo>>();
+
+            Assert.True(core.PauseTasks(7));
+            core.DownloadComponentsByCodes(7, Low, 30, new[] { "C1" }, null, job.OnFinished, job.OnError);
+            Assert.True(core.ResumeTasks(7));
+
+            Assert.Equal("C1", job.Result.Single().code);
+            Assert.True(File.Exists(lab.Unpacked("C1", "C1.txt")));
+        }
+
+        [Fact]
         public void LowerLevelRunsFirstAndTheBlockedJobFinishesOnceAfterIt()
         {
             using (var server = new SlowServer(lab.ConfigDir))
