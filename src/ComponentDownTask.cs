@@ -26,14 +26,13 @@ namespace VLabResource
         #region Constructor
 
         /// <summary>
-        /// The caller's callbacks are not passed to base, which receives nulls instead. The unpack
-        /// directory is storeDir + code + PublishStandalone, so storeDir needs its own trailing
-        /// separator.
+        /// The caller's callbacks are passed to base. The unpack directory is storeDir + code +
+        /// PublishStandalone, so storeDir needs its own trailing separator.
         /// </summary>
         public ComponentDownTask(IVLabResContext context, ModuleComponentData cmpData, int timeOut, string storeDir,
                                 Action<float> progressCallback = null, Action<object> finishedCallback = null,
                                 Action<ErrorInfo> errorCallback = null)
-            : base(context, cmpData.ModuleData, timeOut, null, null, null, null)
+            : base(context, cmpData.ModuleData, timeOut, null, progressCallback, finishedCallback, errorCallback)
 		{
             unZipDir = storeDir + cmpData.Code + PlatformHelper.PublishStandalone;
             cmpInfo = new ComponentInfo()

@@ -22,13 +22,13 @@ namespace VLabResource
         #region Constructor
 
         /// <summary>
-        /// The callbacks are not forwarded to base, which receives nulls. The unpack directory is
-        /// formed by plain string concatenation of storeDir, code and PublishStandalone.
+        /// The callbacks are forwarded to base. The unpack directory is formed by plain string
+        /// concatenation of storeDir, code and PublishStandalone.
         /// </summary>
         public ConfigDownTask(IVLabResContext context, ModuleConfigData configData, int timeOut, string storeDir,
                                 Action<float> progressCallback = null, Action<object> finishedCallback = null,
                                 Action<ErrorInfo> errorCallback = null)
-            : base(context, configData.ModuleData, timeOut, null, null, null, null)
+            : base(context, configData.ModuleData, timeOut, null, progressCallback, finishedCallback, errorCallback)
 		{
             unZipDir = storeDir + configData.Code + PlatformHelper.PublishStandalone;
             configInfo = new ConfigResInfo()

@@ -141,11 +141,14 @@ namespace VLabResource
             // Idle means the task has not been started yet, so resuming starts it.
             if (State == TaskState.Idle) return Start();
             // After the unzip, resuming either starts from the beginning, when no request was
-            // created, or passes the resume on to the request.
+            // created, or passes the resume on to the request and works again, so that a later
+            // pause or block reaches the request.
             if (!isUnZipping)
             {
                 if (requestTask == null) return Start();
-                return requestTask.Resume();
+                if (!requestTask.Resume()) return false;
+                if (State == TaskState.Pause || State == TaskState.Block) State = TaskState.Working;
+                return true;
             }
             if (State == TaskState.Error) return false;
             if (State == TaskState.Finished) return true;

@@ -199,15 +199,15 @@ namespace VLabResource
         }
 
         /// <summary>
-        /// The finished callback is stored twice. The base keeps it only if it is
-        /// Action&lt;object&gt;, and this override keeps it only if it is
-        /// Action&lt;CoursewareDepInfo&gt;, so either delegate type is accepted.
+        /// The finished callback is stored once. The base keeps it if it is Action&lt;object&gt;,
+        /// and this override keeps any other Action&lt;CoursewareDepInfo&gt;, so either delegate
+        /// type is accepted.
         /// </summary>
         public override void AddCallback<T>(Action<float> progressCallback = null, Action<T> finishedCallback = null, Action<VLabInterface.ErrorInfo> errorCallback = null)
         {
             base.AddCallback<T>(progressCallback, finishedCallback, errorCallback);
 
-            if (finishedCallback is Action<CoursewareDepInfo>)
+            if (finishedCallback is Action<CoursewareDepInfo> && !(finishedCallback is Action<object>))
             {
                 onFinishedCallback += finishedCallback as Action<CoursewareDepInfo>;
             }
@@ -217,7 +217,7 @@ namespace VLabResource
         {
             base.RemoveCallback<T>(progressCallback, finishedCallback, errorCallback);
 
-            if (finishedCallback is Action<CoursewareDepInfo>)
+            if (finishedCallback is Action<CoursewareDepInfo> && !(finishedCallback is Action<object>))
             {
                 onFinishedCallback -= finishedCallback as Action<CoursewareDepInfo>;
             }

@@ -22,13 +22,13 @@ namespace VLabResource
         #region Constructor
 
         /// <summary>
-        /// The callbacks are not forwarded to base, which receives nulls. The unpack directory is
-        /// storeDir + code + PublishStandalone with no separator added.
+        /// The callbacks are forwarded to base. The unpack directory is storeDir + code +
+        /// PublishStandalone with no separator added.
         /// </summary>
         public DrugDownTask(IVLabResContext context, ModuleDrugData drugData, int timeOut, string storeDir,
                                 Action<float> progressCallback = null, Action<object> finishedCallback = null,
                                 Action<ErrorInfo> errorCallback = null)
-            : base(context, drugData.ModuleData, timeOut, null, null, null, null)
+            : base(context, drugData.ModuleData, timeOut, null, progressCallback, finishedCallback, errorCallback)
 		{
             unZipDir = storeDir + drugData.Code + PlatformHelper.PublishStandalone;
             drugInfo = new DrugResInfo()

@@ -88,9 +88,17 @@ namespace VLabResource
                         continue;
                     }
 
-                    // One malformed file throws here and aborts the whole read, so no metadata is
-                    // used at all.
-                    var meta = JsonConvert.DeserializeObject<EngineMeta>(content);
+                    // A malformed file is logged and skipped, so the other files are still read.
+                    EngineMeta meta;
+                    try
+                    {
+                        meta = JsonConvert.DeserializeObject<EngineMeta>(content);
+                    }
+                    catch (JsonException ex)
+                    {
+                        LogUtility.LogError("[EngineMetaRegistry] ReadMetaFromConfig exception in {0}: {1}", file, ex.Message);
+                        continue;
+                    }
                     if (null == meta)
                     {
                         continue;

@@ -24,13 +24,20 @@ namespace VLabResource
                 yield break;
             }
 
-            // The worker thread sets isDown after storing result; the coroutine polls it once per
-            // step until then.
+            // The worker thread sets isDown after storing result, or the exception func threw, as
+            // for a null func; the coroutine polls it once per step until then.
             bool isDown = false;
             object result = null;
             new Thread(() =>
             {
-                result = func.Invoke();
+                try
+                {
+                    result = func.Invoke();
+                }
+                catch (Exception ex)
+                {
+                    result = ex;
+                }
                 isDown = true;
             })
             { IsBackground = true }.Start();

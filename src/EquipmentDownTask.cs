@@ -17,7 +17,7 @@ namespace VLabResource
                                   System.Action<float> progressCallback = null,
                                   System.Action<object> finishedCallback = null,
                                   System.Action<ErrorInfo> errorCallback = null) 
-                    : base(context, equipData.ModuleData,timeOut,null)
+                    : base(context, equipData.ModuleData,timeOut,null, progressCallback, finishedCallback, errorCallback)
         {
             // The unpack folder is the store directory, the equipment code and the publish suffix
             // concatenated, so storeDir must already end with a separator.

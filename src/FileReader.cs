@@ -61,8 +61,12 @@ namespace VLabResource
                 FileStream stream = new FileStream(filePath, FileMode.Open, FileAccess.Read);
                 stream.Seek(0, SeekOrigin.Begin);
                 byte[] result = new byte[stream.Length];
-                // A single Read call is relied on to fill the whole buffer.
-                stream.Read(result, 0, (int)stream.Length);
+                // Read may return fewer bytes than asked, so it is called until the buffer is full.
+                int offset = 0, count;
+                while (offset < result.Length && (count = stream.Read(result, offset, result.Length - offset)) > 0)
+                {
+                    offset += count;
+                }
                 stream.Close();
 
                 return result;

@@ -20,7 +20,7 @@ namespace VLabResource
                                                   System.Action<float> progressCallback = null,
                                                   System.Action<object> finishedCallback = null,
                                                   System.Action<ErrorInfo> errorCallback = null)
-                    : base(context, instData.ModuleData, timeOut,null)
+                    : base(context, instData.ModuleData, timeOut,null, progressCallback, finishedCallback, errorCallback)
         {
             unZipDir = storeDir + instData.Code + PlatformHelper.PublishStandalone;
             instInfo = new InstallationInfo()

@@ -208,9 +208,9 @@ namespace VLabResource
             {
                 mndTaskActiveRefers[key].Remove(relateTaskGuid);
 
-                // The shared download is blocked only once at most one active referrer remains, so
-                // other callers that still want it keep it running.
-                if (mndTasks[key].State != TaskState.Block && mndTaskActiveRefers[key].Count <= 1)      //  考虑到正在请求的情况
+                // The shared download is blocked only once no active referrer remains, so other
+                // callers that still want it keep it running.
+                if (mndTasks[key].State != TaskState.Block && mndTaskActiveRefers[key].Count <= 0)      //  考虑到正在请求的情况
                 {
                     return mndTasks[key].Block();
                 }
@@ -220,8 +220,8 @@ namespace VLabResource
         }
 
         /// <summary>
-        /// Same rule as BlockTask: pausing reaches the shared download only when at most one active
-        /// referrer is left.
+        /// Same rule as BlockTask: pausing reaches the shared download only when no active referrer
+        /// is left.
         /// </summary>
         public bool PauseTask(string key, string relateTaskGuid)
         {
@@ -230,7 +230,7 @@ namespace VLabResource
             {
                 mndTaskActiveRefers[key].Remove(relateTaskGuid);
 
-                if (mndTasks[key].State != TaskState.Pause && mndTaskActiveRefers[key].Count <= 1)      //  考虑到正在请求的情况
+                if (mndTasks[key].State != TaskState.Pause && mndTaskActiveRefers[key].Count <= 0)      //  考虑到正在请求的情况
                 {
                     return mndTasks[key].Pause();
                 }

@@ -85,11 +85,16 @@ namespace VLabResource
                 InvokeErrorCallback(SystemCoder.ResolveInfo(error));
             });
 
-            // An empty return means the unzip did not start: State goes back to Idle, so callbacks are
-            // ignored, yet Start still returns true.
+            // An empty return means the unzip did not start, which is reported as an error unless
+            // the error callback already did so.
             if (string.IsNullOrEmpty(returnStr))
             {
-                State = TaskState.Idle;
+                isUnZipping = false;
+                if (State != TaskState.Error)
+                {
+                    InvokeErrorCallback(new ErrorInfo(ErrorCode.VLabInternal, string.Format("The unzip of {0} did not start.", zipFile)));
+                }
+                return false;
             }
 
             return true;
@@ -114,7 +119,13 @@ namespace VLabResource
                 return true;
             }
 
-            // Resume restarts the unzip from the beginning.
+            // An unzip still running is taken up again, so no second one writes into the same
+            // folder; otherwise Resume restarts the unzip from the beginning.
+            if (isUnZipping)
+            {
+                State = TaskState.Working;
+                return true;
+            }
             return Start();
         }
 

@@ -70,9 +70,8 @@ namespace VLabResource
 
             try
             {
-                // FileMode.Open without a FileAccess asks for read-write access, so a read-only
-                // file fails and returns null.
-                using (FileStream file = new FileStream(filePath, FileMode.Open))
+                // Read access alone, so a read-only file is hashed too.
+                using (FileStream file = new FileStream(filePath, FileMode.Open, FileAccess.Read))
                 {
                     MD5 md5 = new MD5CryptoServiceProvider();
                     byte[] retVal = md5.ComputeHash(file);

@@ -15,6 +15,8 @@ namespace VLabResource
         public MndDownUnzipTask(IVLabResContext context, string url, int timeOut, string unZipDir, Action<float> progressCallback = null, Action<object> finishedCallback = null, Action<ErrorInfo> errorCallback = null)
             : base(context, url, timeOut, null, null, progressCallback, finishedCallback, errorCallback)
         {
+            // As with the module data, the save path is the download's own cache file.
+            this.SaveFile = ((IntMndDownTask)IntMndTask).SaveFile;
             this.unZipDir = unZipDir;
         }
 

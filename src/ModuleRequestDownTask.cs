@@ -63,11 +63,11 @@ namespace VLabResource
         }
 
         /// <summary>
-        /// Throws if the constructor failed and requestTask is null.
+        /// A constructor that failed leaves requestTask null; then only this task changes state.
         /// </summary>
         public override bool Block()
         {
-            if (requestTask.State != TaskState.Finished)
+            if (requestTask != null && requestTask.State != TaskState.Finished)
             {
                 requestTask.Block();
             }
@@ -77,7 +77,7 @@ namespace VLabResource
 
         public override bool Pause()
         {
-            if (requestTask.State != TaskState.Finished)
+            if (requestTask != null && requestTask.State != TaskState.Finished)
             {
                 requestTask.Pause();
             }
@@ -91,7 +91,7 @@ namespace VLabResource
         /// </summary>
         public override bool Resume()
         {
-            if (requestTask.State == TaskState.Finished || State == TaskState.Finished)
+            if (requestTask?.State == TaskState.Finished || State == TaskState.Finished)
             {
                 return base.Resume();
             }
@@ -101,7 +101,7 @@ namespace VLabResource
 
         public override bool Stop()
         {
-            requestTask.Stop();
+            requestTask?.Stop();
 
             return base.Stop();
         }

@@ -20,8 +20,7 @@ namespace VLabResource
         public List<ModuleResourceData> resDatas;               // 资源集合数据
 
         /// <summary>
-        /// The merge covers five collections. instDatas is skipped here, so merged installation
-        /// data is lost.
+        /// The merge covers all six collections.
         /// </summary>
         internal void AppendDatas(ModuleResourcesData data)
         {
@@ -33,6 +32,7 @@ namespace VLabResource
             AppendDatas(data.cmpDatas);
             AppendDatas(data.equipDatas);
             AppendDatas(data.drugDatas);
+            AppendDatas(data.instDatas);
             AppendDatas(data.configDatas);
             AppendDatas(data.resDatas);
         }

@@ -81,7 +81,7 @@ namespace VLabResource
                     equipCode = (string)jsonObj["Name"],
                     equipVersion = (string)jsonObj["LabObjVersion"],
                     sourceDir = storeDir,
-                    unpackPath = storeDir + equipName + VLabPlatform.PlatformHelper.PublishStandalone + "/",
+                    unpackPath = Path.Combine(storeDir, equipName + VLabPlatform.PlatformHelper.PublishStandalone) + "/",
                 };
                 if (jsonObj.ContainsKey("IsSlave"))
                 {

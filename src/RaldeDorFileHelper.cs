@@ -157,7 +157,7 @@ namespace VLabResource
                     else if (key.Equals("jsonData"))
                     {
                         // 老的设备文件没有lab元素，只有该元素，暂保留
-                        var json = jsonData["jsonData"].ToString();
+                        var json = jsonData["jsonData"]?.ToString();
                         if (!string.IsNullOrEmpty(json))
                         {
                             var drugCfg = VLabPlatform.AbstractDrugCfg.ParseFromLuaData(json);
@@ -168,7 +168,11 @@ namespace VLabResource
                     {
                         var drugDataJson = jsonData["DrugData"];
                         // DrugData may be an array, a JSON string or an object. Any other value
-                        // type adds nothing.
+                        // type, or null, adds nothing.
+                        if (drugDataJson == null)
+                        {
+                            continue;
+                        }
                         if (drugDataJson.IsArray)
                         {
                             for (int i = 0; i < drugDataJson.Count; i++)
@@ -188,7 +192,7 @@ namespace VLabResource
                             AddDrugDependencies(list, drugCfg);
                         }
                     }
-                    else if (jsonData[key].IsArray)
+                    else if (jsonData[key] != null && jsonData[key].IsArray)
                     {
                         for (int i = 0; i < jsonData[key].Count; i++)
                         {
@@ -199,7 +203,7 @@ namespace VLabResource
                             }
                         }
                     }
-                    else if (jsonData[key].IsObject)
+                    else if (jsonData[key] != null && jsonData[key].IsObject)
                     {
                         var list2 = AnalyzeDepResFromJsonData(jsonData[key]);
                         if (list2 != null && list2.Count > 0)

@@ -72,8 +72,8 @@ namespace VLabResource
         }
 
         /// <summary>
-        /// This overload keys on type strings taken from dependency metadata. It has no component
-        /// fallback for equipment, unlike the enum overload.
+        /// This overload keys on type strings taken from dependency metadata. Like the enum overload,
+        /// it also accepts a code listed as equipment when it is registered as a component.
         /// </summary>
         public static bool CheckResIntactRecursive(IVLabResContext context, List<AbstractDependency> depResInfos)
         {
@@ -96,6 +96,10 @@ namespace VLabResource
 
                     case "EQUIPMENT":
                         intact = CheckEquipmentResIntactRecursive(context, info.Code);
+                        if (!intact)
+                        {
+                            intact = CheckComponentResIntactRecursive(context, info.Code);
+                        }
                         break;
 
                     case "DRUG":
@@ -152,7 +156,7 @@ namespace VLabResource
             {
                 return false;
             }
-            // Equipment dependencies are checked through the same enum overload as component
+            // Equipment dependencies are checked through the same overload as component
             // dependencies.
             return CheckResIntactRecursive(context, data.MetaData.Dependencies);
         }

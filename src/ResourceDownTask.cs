@@ -17,7 +17,7 @@ namespace VLabResource
                                   System.Action<float> progressCallback = null,
                                   System.Action<object> finishedCallback = null,
                                   System.Action<ErrorInfo> errorCallback = null)
-            : base(context, resData.ModuleData, timeOut,null)
+            : base(context, resData.ModuleData, timeOut,null, progressCallback, finishedCallback, errorCallback)
         {
             unZipDir = storeDir + resData.Code + PlatformHelper.PublishStandalone;
             resInfo = new ResourceInfo()

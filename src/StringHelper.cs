@@ -66,7 +66,7 @@ namespace VLabResource
             for (int i = 0; i < strs.Length; i++)
             {
                 double value = 0;
-                if (!double.TryParse(strs[i], out value))
+                if (!double.TryParse(strs[i], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out value))
                 {
                     LogUtility.LogError("[StringHelper] unrecognized double string:{0}", strs[i]);
                 }
@@ -114,11 +114,10 @@ namespace VLabResource
             var sb = new StringBuilder();
             foreach (var item in objects)
             {
-                // Removing one character at the end assumes that seperator is exactly one
-                // character long.
                 sb.Append(item.ToString()).Append(seperator);
             }
-            sb.Remove(sb.Length - 1, 1);
+            // The last seperator, whatever its length, is removed.
+            sb.Length -= seperator == null ? 0 : seperator.Length;
             return sb.ToString();
         }
 

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using VLabInterface;
@@ -55,6 +56,14 @@ namespace VLabResource.Tests
             Assert.True(core.CheckAllResForCourseIntact(course));
             Assert.True(lab.Core().CheckAllResForCourseIntact(course));
             Assert.False(core.CheckAllResForCourseIntact(Path.Combine(lab.Root, "missing.lab")));
+
+            var other = new Lab();
+            other.Catalogue(new { components = new[] { other.Module("C1") }, equipments = new[] { other.Module("E2", dependencies: new[] { Dependency("C1", "EQUIPMENT") }) } });
+            var otherCore = other.Core(ServicePlatform.Module101);
+            Ask<List<ComponentInfo>>(j => otherCore.DownloadComponentsByCodes(1, Low, 30, new[] { "C1" }, null, j.OnFinished, j.OnError));
+            var e2 = Ask<ICollection<ModuleEquipmentData>>(j => otherCore.RequestEquipmentsByCodes(1, Low, 30, new[] { "E2" }, j.OnFinished, j.OnError));
+            Ask<List<EquipmentInfo>>(j => otherCore.DownloadPureEquipmentsByDatas(1, Low, 30, e2, null, j.OnFinished, j.OnError));
+            Assert.True(otherCore.CheckAllResForCourseIntact(other.Course("{\"labObjType\": 1, \"name\": \"E2\"}")));
         }
 
         [Fact]

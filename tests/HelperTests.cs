@@ -17,7 +17,7 @@ namespace VLabResource.Tests
             var lab = new Lab();
             string course = lab.Course("[{\"labObjType\": 1, \"name\": \"\", \"classAndABName\": \"E1\"}, {\"LabObjectType\": 2, \"ClassAndABName\": \"E2\"},"
                 + " {\"DrugData\": [{\"DrugABName\": \"D1\", \"InstrumnetId\": \"E1\", \"DependenceABName\": \"E3|0|NULL\"}, {\"Other\": 1}]},"
-                + " {\"DrugData\": \"{\\\"DrugABName\\\": \\\"D2\\\"}\"}, {\"jsonData\": \"{DrugABName = \\\"D3\\\", InstrumnetId = \\\"E4\\\"}\"}]");
+                + " {\"DrugData\": \"{\\\"DrugABName\\\": \\\"D2\\\"}\"}, {\"DrugData\": null, \"Other\": null}, {\"jsonData\": \"{DrugABName = \\\"D3\\\", InstrumnetId = \\\"E4\\\"}\"}]");
 
             var deps = RaldeDorFileHelper.GetDepResFromLabFile(course);
 
@@ -37,6 +37,7 @@ namespace VLabResource.Tests
 
             Assert.Equal((7, "E1", "1.2.0", true, false), (info.TypeID, info.equipCode, info.equipVersion, info.isSlave, info.isDrug));
             Assert.Equal(new[] { "E2", "E3", "E4", "E5" }, info.subEquipCodes);
+            Assert.Equal(lab.Unpacked("E1", "") + "/", RaldeDorElemenetHelper.LoadEquipInfoFromRaldeDorFile(lab.ResourceDir.TrimEnd('/'), "E1").unpackPath);
             Assert.Null(RaldeDorElemenetHelper.LoadEquipInfoFromRaldeDorFile(lab.ResourceDir, "E9"));
         }
 

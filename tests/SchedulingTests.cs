@@ -149,6 +149,29 @@ namespace VLabResource.Tests
         }
 
         [Fact]
+        public void SharedDownloadRunsOnForTheOtherCallerWhenOneIsPaused()
+        {
+            using (var server = new SlowServer(lab.ConfigDir))
+            {
+                lab.Catalogue(new { components = new[] { server.Module(lab, "C2") } });
+                var paused = new Job<List<ComponentInfo>>();
+                var running = new Job<List<ComponentInfo>>();
+
+                core.DownloadComponentsByCodes(3, Low, 30, new[] { "C2" }, null, paused.OnFinished, paused.OnError);
+                core.DownloadComponentsByCodes(4, Low, 30, new[] { "C2" }, null, running.OnFinished, running.OnError);
+                Assert.True(server.Reached.Wait(10000));
+                Thread.Sleep(500);
+                Assert.True(core.PauseTasks(3));
+                server.Gate.Set();
+
+                Assert.Equal("C2", running.Result.Single().code);
+                Assert.True(core.ResumeTasks(3));
+                Assert.Equal("C2", paused.Result.Single().code);
+                Assert.Equal(1, server.Requests);
+            }
+        }
+
+        [Fact]
         public void LowerLevelRunsFirstAndTheBlockedJobFinishesOnceAfterIt()
         {
             using (var server = new SlowServer(lab.ConfigDir))
