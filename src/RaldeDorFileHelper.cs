@@ -133,7 +133,7 @@ namespace VLabResource
                     if (key.Equals("LabObjectType"))
                     {
                         // 设备适配中心老格式
-                        if (jsonData.ContainsKey("ClassAndABName"))
+                        if (jsonData.ContainsKey("ClassAndABName") && jsonData["ClassAndABName"] != null)
                         {
                             var depRes = new DepResourceInfo((string)jsonData["ClassAndABName"], ResourceType.Equipment);
                             list.Add(depRes);
@@ -143,11 +143,11 @@ namespace VLabResource
                     {
                         // 设备适配中心新格式
                         var equipName = string.Empty;
-                        if (jsonData.ContainsKey("name"))
+                        if (jsonData.ContainsKey("name") && jsonData["name"] != null)
                         {
                             equipName = (string)jsonData["name"];
                         }
-                        if (string.IsNullOrEmpty(equipName) && jsonData.ContainsKey("classAndABName"))
+                        if (string.IsNullOrEmpty(equipName) && jsonData.ContainsKey("classAndABName") && jsonData["classAndABName"] != null)
                         {
                             equipName = (string)jsonData["classAndABName"];
                         }

@@ -17,7 +17,7 @@ namespace VLabResource.Tests
             var lab = new Lab();
             string course = lab.Course("[{\"labObjType\": 1, \"name\": \"\", \"classAndABName\": \"E1\"}, {\"LabObjectType\": 2, \"ClassAndABName\": \"E2\"},"
                 + " {\"DrugData\": [{\"DrugABName\": \"D1\", \"InstrumnetId\": \"E1\", \"DependenceABName\": \"E3|0|NULL\"}, {\"Other\": 1}]},"
-                + " {\"DrugData\": \"{\\\"DrugABName\\\": \\\"D2\\\"}\"}, {\"DrugData\": null, \"Other\": null}, {\"jsonData\": \"{DrugABName = \\\"D3\\\", InstrumnetId = \\\"E4\\\"}\"}]");
+                + " {\"DrugData\": \"{\\\"DrugABName\\\": \\\"D2\\\"}\"}, {\"DrugData\": null, \"Other\": null, \"labObjType\": 3, \"name\": null, \"classAndABName\": null, \"jsonData\": null}, {\"jsonData\": \"{DrugABName = \\\"D3\\\", InstrumnetId = \\\"E4\\\"}\"}]");
 
             var deps = RaldeDorFileHelper.GetDepResFromLabFile(course);
 
