@@ -80,9 +80,10 @@ namespace VLabResource
                 }
 
                 // The composite learns of subtask progress, completion and errors only through
-                // these events, so a subtask added any other way is never counted.
+                // these events, so a subtask added any other way is never counted. Subtasks finish
+                // on their own threads, so their finished data is taken in under the lock.
                 subTask.OnProgressCallback += SubTask_OnProgressCallback;
-                subTask.OnFinishedCallback += SubTask_OnFinishedCallback;
+                subTask.OnFinishedCallback += data => { lock (locker) { SubTask_OnFinishedCallback(data); } };
                 subTask.OnErrorCallback += SubTask_OnErrorCallback;
                 tasks.Add(subTask);
                 return true;
