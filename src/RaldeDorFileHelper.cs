@@ -164,15 +164,11 @@ namespace VLabResource
                             AddDrugDependencies(list, drugCfg);
                         }
                     }
-                    else if (key.Equals("DrugData"))
+                    else if (key.Equals("DrugData") && jsonData["DrugData"] != null)
                     {
                         var drugDataJson = jsonData["DrugData"];
                         // DrugData may be an array, a JSON string or an object. Any other value
-                        // type, or null, adds nothing.
-                        if (drugDataJson == null)
-                        {
-                            continue;
-                        }
+                        // type adds nothing.
                         if (drugDataJson.IsArray)
                         {
                             for (int i = 0; i < drugDataJson.Count; i++)
