@@ -1,16 +1,7 @@
 using System;
-using System.IO;
-using System.Collections;
 using System.Collections.Generic;
-using System.Security.Cryptography;
-using File = System.IO.File;
-using Directory = System.IO.Directory;
-using Ionic.Zip;
-using LitJson;
 using VLabPlatform;
-using VLabResource;
 using VLabInterface;
-using Newtonsoft.Json.Linq;
 
 namespace VLabResource
 {
