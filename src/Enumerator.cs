@@ -24,9 +24,9 @@ namespace VLabResource
                 yield break;
             }
 
-            // The worker thread sets isDown after storing result, or the exception func threw, as
+            // The worker thread sets isDone after storing result, or the exception func threw, as
             // for a null func; the coroutine polls it once per step until then.
-            bool isDown = false;
+            bool isDone = false;
             object result = null;
             new Thread(() =>
             {
@@ -38,11 +38,11 @@ namespace VLabResource
                 {
                     result = ex;
                 }
-                isDown = true;
+                isDone = true;
             })
             { IsBackground = true }.Start();
 
-            while (!isDown)
+            while (!isDone)
             {
                 // Yields one frame per step; complete runs on whatever thread drives this
                 // enumerator, not on the worker thread.

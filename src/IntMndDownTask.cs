@@ -13,7 +13,7 @@ namespace VLabResource
     {
         public string Key { get; protected set; }
 
-        protected string rquestID;
+        protected string requestID;
         protected string cacheName;
 
         public IntMndDownTask(IVLabResContext context,string url, int timeOut) : base(context, url, timeOut, null)
@@ -109,7 +109,7 @@ namespace VLabResource
 
                 string fileName = string.Format("{0}.temp", downTempCacheName);
 
-                rquestID = context.WebRquestMr.DownLoad(Url, resPath, fileName, TimeOut, priorityLevel,
+                requestID = context.WebRquestMr.DownLoad(Url, resPath, fileName, TimeOut, priorityLevel,
                                                            OnTaskProgress,
                                                            OnTaskFinished,
                                                            OnTaskError);
@@ -138,7 +138,7 @@ namespace VLabResource
                 return true;
             }
 
-            context.WebRquestMr.Pause(rquestID);
+            context.WebRquestMr.Pause(requestID);
 
             State = TaskState.Block;
 
@@ -156,7 +156,7 @@ namespace VLabResource
                 return true;
             }
 
-            context.WebRquestMr.Pause(rquestID);
+            context.WebRquestMr.Pause(requestID);
 
             State = TaskState.Pause;
 
@@ -176,7 +176,7 @@ namespace VLabResource
             TaskState oldState = State;//保存当前状态
 
             State = TaskState.Working;
-            int hr = context.WebRquestMr.Resume(rquestID);
+            int hr = context.WebRquestMr.Resume(requestID);
             // A negative result means the request could not be resumed, so the download is started
             // again; the state is restored so Start does not return early on Working.
             if (hr < 0)
@@ -201,7 +201,7 @@ namespace VLabResource
                 return true;
             }
 
-            context.WebRquestMr.Cancel(rquestID);
+            context.WebRquestMr.Cancel(requestID);
 
             State = TaskState.Stop;
 
@@ -216,7 +216,7 @@ namespace VLabResource
             // Priority is sent to the manager only after a request exists.
             if (State != TaskState.Idle)
             {
-                context.WebRquestMr.SetPriority(rquestID, priorityLevel);
+                context.WebRquestMr.SetPriority(requestID, priorityLevel);
             }
         }
 

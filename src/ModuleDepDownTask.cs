@@ -220,7 +220,7 @@ namespace VLabResource
             bool isLangPkgForDrug = isForDrug;
             // The delegate decides whether the download is needed: true means the file is missing,
             // false means skip.
-            var lansTask = new LangPkgsDownTask(context, reqLangTask, new List<LanguageResItem>() { langRes }, timeOut, storeDir, isForDrug, () =>
+            var langPkgsTask = new LangPkgsDownTask(context, reqLangTask, new List<LanguageResItem>() { langRes }, timeOut, storeDir, isForDrug, () =>
             {
                 // 检查语言文件是否存在？ 不存在才需要下载，否则无需执行下载任务
                 string resUnzipDir = string.Format("{0}/{1}{2}/", storeDir, langPkgCode, PlatformHelper.PublishStandalone);
@@ -249,7 +249,7 @@ namespace VLabResource
                 return false; // 文件存在则无需下载
             });
 
-            AddTask(lansTask);
+            AddTask(langPkgsTask);
         }
 
         /// <summary>

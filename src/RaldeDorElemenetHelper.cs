@@ -236,12 +236,12 @@ namespace VLabResource
             path = path.Replace("//", "/");
             // GetDirectoryName strips only the trailing slash, so this is the target folder
             // itself. It is wiped so that stale files from an earlier unpack do not remain.
-            var etypath = Path.GetDirectoryName(path);
-            if (Directory.Exists(etypath))
+            var unpackDir = Path.GetDirectoryName(path);
+            if (Directory.Exists(unpackDir))
             {
                 try
                 {
-                    Directory.Delete(etypath, true);
+                    Directory.Delete(unpackDir, true);
                 }
                 catch (Exception e)
                 {
@@ -257,15 +257,15 @@ namespace VLabResource
         /// Walks the JSON tree in depth order and collects equipment and drug records from every
         /// format it recognises. Returns null only for a null node or a scalar.
         /// </summary>
-        private static List<EquipInfo> ResolveLabObjZips(JsonData jsonDta)
+        private static List<EquipInfo> ResolveLabObjZips(JsonData jsonData)
         {
-            if (jsonDta == null) { return null; }
-            if (jsonDta.IsArray)
+            if (jsonData == null) { return null; }
+            if (jsonData.IsArray)
             {
                 List<EquipInfo> list = new List<EquipInfo>();
-                for (int i = 0; i < jsonDta.Count; i++)
+                for (int i = 0; i < jsonData.Count; i++)
                 {
-                    var ary = ResolveLabObjZips(jsonDta[i]);
+                    var ary = ResolveLabObjZips(jsonData[i]);
                     if (ary != null && ary.Count > 0)
                     {
                         list.AddRange(ary);
@@ -273,48 +273,48 @@ namespace VLabResource
                 }
                 return list;
             }
-            else if (jsonDta.IsObject)
+            else if (jsonData.IsObject)
             {
                 var list = new List<EquipInfo>();
                 // The branch is chosen per key. An object that holds several recognised keys adds
                 // one entry for each of them.
-                foreach (string key in jsonDta.Keys)
+                foreach (string key in jsonData.Keys)
                 {
                     if (key.Equals("LabObjectType"))
                     {
                         // 设备适配中心老格式
-                        if (jsonDta.ContainsKey("ClassAndABName"))
+                        if (jsonData.ContainsKey("ClassAndABName"))
                         {
-                            var info = new EquipInfo() { TypeID = (int)jsonDta["LabObjectType"], equipCode = (string)jsonDta["ClassAndABName"] };
+                            var info = new EquipInfo() { TypeID = (int)jsonData["LabObjectType"], equipCode = (string)jsonData["ClassAndABName"] };
                             list.Add(info);
                         }
                     }
                     else if (key.Equals("labObjType"))
                     {
                         // 设备适配中心新格式
-                        var info = new EquipInfo() { TypeID = (int)jsonDta["labObjType"] };
+                        var info = new EquipInfo() { TypeID = (int)jsonData["labObjType"] };
                         // "name" takes precedence. "classAndABName" is used only when "name" is
                         // absent or empty.
-                        if (jsonDta.ContainsKey("name"))
+                        if (jsonData.ContainsKey("name"))
                         {
-                            info.equipCode = (string)jsonDta["name"];
+                            info.equipCode = (string)jsonData["name"];
                         }
-                        if (string.IsNullOrEmpty(info.equipCode) && jsonDta.ContainsKey("classAndABName"))
+                        if (string.IsNullOrEmpty(info.equipCode) && jsonData.ContainsKey("classAndABName"))
                         {
-                            info.equipCode = (string)jsonDta["classAndABName"];
+                            info.equipCode = (string)jsonData["classAndABName"];
                         }
                         list.Add(info);
                     }
                     else if (key.Equals("jsonData"))
                     {
                         // 老的设备文件没有lab元素，只有该元素，暂保留
-                        var json = jsonDta["jsonData"].ToString();
+                        var json = jsonData["jsonData"].ToString();
                         if (!string.IsNullOrEmpty(json))
                         {
-                            var jsondata = JsonMapper.ToObject(json);
-                            if (jsondata != null)
+                            var innerJson = JsonMapper.ToObject(json);
+                            if (innerJson != null)
                             {
-                                var ary = ResolveLabObjZips(jsondata);
+                                var ary = ResolveLabObjZips(innerJson);
                                 if (ary != null && ary.Count > 0)
                                 {
                                     list.AddRange(ary);
@@ -324,11 +324,11 @@ namespace VLabResource
                     }
                     else if (key.Equals("DependenceId"))
                     {
-                        var tids = jsonDta["DependenceId"].ToString();
+                        var tids = jsonData["DependenceId"].ToString();
                         var names = string.Empty;
-                        if (jsonDta.ContainsKey("DependenceABName"))
+                        if (jsonData.ContainsKey("DependenceABName"))
                         {
-                            names = (string)jsonDta["DependenceABName"];
+                            names = (string)jsonData["DependenceABName"];
                         }
                         // Ids and names are parallel "|"-separated lists. Entries with no partner
                         // are ignored, and an id that cannot be parsed becomes 0.
@@ -350,28 +350,28 @@ namespace VLabResource
                     {
                         // ID获得SoleID值,ABName获得DrugABName值
                         var abName = "";
-                        var soleID = (int)jsonDta["SoleID"];
-                        if (jsonDta.ContainsKey("DrugABName"))
+                        var soleID = (int)jsonData["SoleID"];
+                        if (jsonData.ContainsKey("DrugABName"))
                         {
-                            abName = (string)jsonDta["DrugABName"];
+                            abName = (string)jsonData["DrugABName"];
                         }
                         var info = new EquipInfo() { TypeID = soleID, equipCode = abName, isDrug = true };
                         list.Add(info);
                     }
-                    else if (jsonDta[key].IsArray)
+                    else if (jsonData[key].IsArray)
                     {
-                        for (int i = 0; i < jsonDta[key].Count; i++)
+                        for (int i = 0; i < jsonData[key].Count; i++)
                         {
-                            var list2 = ResolveLabObjZips(jsonDta[key][i]);
+                            var list2 = ResolveLabObjZips(jsonData[key][i]);
                             if (list2 != null && list2.Count > 0)
                             {
                                 list.AddRange(list2);
                             }
                         }
                     }
-                    else if (jsonDta[key].IsObject)
+                    else if (jsonData[key].IsObject)
                     {
-                        var list2 = ResolveLabObjZips(jsonDta[key]);
+                        var list2 = ResolveLabObjZips(jsonData[key]);
                         if (list2 != null && list2.Count > 0)
                         {
                             list.AddRange(list2);

@@ -87,7 +87,7 @@ namespace VLabResource
                 return null;
             }
             // 去重
-            var infos2 = new List<DepResourceInfo>();
+            var uniqueInfos = new List<DepResourceInfo>();
             var pks = new HashSet<string>();
             // Duplicates are removed by resCode alone, keeping the first occurrence. Entries with
             // an empty code are dropped, whatever their type.
@@ -96,12 +96,12 @@ namespace VLabResource
                 var resCode = infos[i].resCode;
                 if (!string.IsNullOrEmpty(resCode) && !pks.Contains(resCode))
                 {
-                    infos2.Add(infos[i]);
+                    uniqueInfos.Add(infos[i]);
                     pks.Add(resCode);
                 }
             }
             pks.Clear();
-            return infos2;
+            return uniqueInfos;
         }
 
         private static List<DepResourceInfo> AnalyzeDepResFromJsonData(JsonData jsonData)

@@ -25,14 +25,14 @@ namespace VLabResource
         /// A part that is not a number becomes 0 and is logged, so the array length always matches
         /// the number of parts.
         /// </summary>
-        public static int[] SplitInts(string str, string seperator)
+        public static int[] SplitInts(string str, string separator)
         {
             if (string.IsNullOrEmpty(str))
             {
                 LogUtility.LogError("[StringHelper] SplitInts: input string is empty or null.");
                 return null;
             }
-            var strs = SplitStrings(str, seperator);
+            var strs = SplitStrings(str, separator);
             if (strs == null)
             {
                 return null;
@@ -50,14 +50,14 @@ namespace VLabResource
             return ints;
         }
 
-        public static double[] SplitDoubles(string str, string seperator)
+        public static double[] SplitDoubles(string str, string separator)
         {
             if (string.IsNullOrEmpty(str))
             {
                 LogUtility.LogError("[StringHelper] SplitDoubles: input string is empty or null.");
                 return null;
             }
-            var strs = SplitStrings(str, seperator);
+            var strs = SplitStrings(str, separator);
             if (strs == null)
             {
                 return null;
@@ -75,15 +75,15 @@ namespace VLabResource
             return ints;
         }
 
-        public static string[] SplitStrings(string str, string seperator)
+        public static string[] SplitStrings(string str, string separator)
         {
-            if (string.IsNullOrEmpty(str) || string.IsNullOrEmpty(seperator))
+            if (string.IsNullOrEmpty(str) || string.IsNullOrEmpty(separator))
             {
                 return null;
             }
-            // Each character of seperator splits on its own. Empty parts are kept, so "1||2" with
+            // Each character of separator splits on its own. Empty parts are kept, so "1||2" with
             // "|" gives three parts.
-            string[] strs = str.Split(seperator.ToCharArray());
+            string[] strs = str.Split(separator.ToCharArray());
             if (strs == null || strs.Length < 1)
             {
                 return null;
@@ -91,13 +91,13 @@ namespace VLabResource
             return strs;
         }
 
-        public static string[] SplitStrings(string str, char[] seperator)
+        public static string[] SplitStrings(string str, char[] separator)
         {
-            if (string.IsNullOrEmpty(str) || seperator == null || seperator.Length < 1)
+            if (string.IsNullOrEmpty(str) || separator == null || separator.Length < 1)
             {
                 return null;
             }
-            string[] strs = str.Split(seperator);
+            string[] strs = str.Split(separator);
             if (strs == null || strs.Length < 1)
             {
                 return null;
@@ -105,7 +105,7 @@ namespace VLabResource
             return strs;
         }
 
-        public static string ConnectObjects<T>(ICollection<T> objects, string seperator)
+        public static string ConnectObjects<T>(ICollection<T> objects, string separator)
         {
             if (objects == null || objects.Count < 1)
             {
@@ -114,10 +114,10 @@ namespace VLabResource
             var sb = new StringBuilder();
             foreach (var item in objects)
             {
-                sb.Append(item.ToString()).Append(seperator);
+                sb.Append(item.ToString()).Append(separator);
             }
-            // The last seperator, whatever its length, is removed.
-            sb.Length -= seperator == null ? 0 : seperator.Length;
+            // The last separator, whatever its length, is removed.
+            sb.Length -= separator == null ? 0 : separator.Length;
             return sb.ToString();
         }
 

@@ -44,7 +44,7 @@ namespace VLabResource
         /// <summary>
         /// Levels skipped by dispatch; their tasks stay queued and paused until ResumeTasks(level).
         /// </summary>
-        private List<int> pausePrioritys = new List<int>();
+        private List<int> pausePriorities = new List<int>();
         private TaskManager()
         {
             thread = new Thread(Update) { IsBackground = true };
@@ -82,7 +82,7 @@ namespace VLabResource
 
             for (int i = 0; i < priorityList.Count; i++)
             {
-                if (pausePrioritys.Contains(priorityList[i]))
+                if (pausePriorities.Contains(priorityList[i]))
                 {
                     continue;
                 }
@@ -315,7 +315,7 @@ namespace VLabResource
 
             // A task added while its level or everything is paused is paused first so dispatch
             // does not start it.
-            if (isPauseAll || pausePrioritys.Contains(priorityLevel))
+            if (isPauseAll || pausePriorities.Contains(priorityLevel))
             {
                 task.Pause();
             }
@@ -378,9 +378,9 @@ namespace VLabResource
         [MethodImpl(MethodImplOptions.Synchronized)]
         public bool PauseTasks(int priorityLevel)
         {
-            if (!pausePrioritys.Contains(priorityLevel))
+            if (!pausePriorities.Contains(priorityLevel))
             {
-                pausePrioritys.Add(priorityLevel);
+                pausePriorities.Add(priorityLevel);
             }
 
             if (taskDic.ContainsKey(priorityLevel))
@@ -439,9 +439,9 @@ namespace VLabResource
         [MethodImpl(MethodImplOptions.Synchronized)]
         public bool ResumeTasks(int priorityLevel)
         {
-            if (pausePrioritys.Contains(priorityLevel))
+            if (pausePriorities.Contains(priorityLevel))
             {
-                pausePrioritys.Remove(priorityLevel);
+                pausePriorities.Remove(priorityLevel);
             }
 
             if (taskDic.ContainsKey(priorityLevel))

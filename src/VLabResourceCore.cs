@@ -1667,17 +1667,17 @@ namespace VLabResource
                                 // download. If the dependency download finished, it also gets one
                                 // more entry that carries the dependency info under the registry's
                                 // resource code.
-                                var runCmpNfos = new List<ComponentInfo>();
+                                var cmpInfos = new List<ComponentInfo>();
                                 var infoList = info as List<object>;
                                 if (infoList != null)
                                 {
                                     foreach (var infoIt in infoList)
                                     {
                                         //执行 cmpDownTask(ComponentsDownTask) 返回的对象为 List<ComponentInfo>
-                                        var cmpCmNfos = infoIt as List<ComponentInfo>;
-                                        if (cmpCmNfos != null)
+                                        var childCmpInfos = infoIt as List<ComponentInfo>;
+                                        if (childCmpInfos != null)
                                         {
-                                            runCmpNfos.AddRange(cmpCmNfos);
+                                            cmpInfos.AddRange(childCmpInfos);
                                         }
                                         else
                                         {
@@ -1689,18 +1689,18 @@ namespace VLabResource
                                                 // It is wrapped as a ComponentInfo keyed by
                                                 // EngineRegistry.ResourceCode, so callers see the
                                                 // engine dependencies as one more component entry.
-                                                var depCmpNfo =
+                                                var depCmpInfo =
                                                     new ComponentInfo()
                                                     {
                                                         code = EngineRegistry.ResourceCode,
                                                         depResInfo = depResDownInfo.depResInfo,
                                                     };
-                                                runCmpNfos.Add(depCmpNfo);
+                                                cmpInfos.Add(depCmpInfo);
                                             }
                                         }
                                     }
                                 }
-                                DelegateHelper.InvokeAction(finishedCallback, runCmpNfos);
+                                DelegateHelper.InvokeAction(finishedCallback, cmpInfos);
                             },
                             errorCallback
                         );
@@ -2882,14 +2882,14 @@ namespace VLabResource
             // The download task receives resource codes first and then drug codes in one list. The
             // request task still receives the two lists separately. A null list is skipped here
             // but passed through to the request task as null.
-            List<string> resPaths = new List<string>();
+            List<string> requestCodes = new List<string>();
             if (!resEmptyFlag)
             {
-                resPaths.AddRange(resCodes);
+                requestCodes.AddRange(resCodes);
             }
             if (!drugEmptyFlag)
             {
-                resPaths.AddRange(drugCodes);
+                requestCodes.AddRange(drugCodes);
             }
 
             var reqTask =
@@ -2910,7 +2910,7 @@ namespace VLabResource
                 new ModuleResDownTask(
                     this,
                     reqTask,
-                    resPaths,
+                    requestCodes,
                     timeOut,
                     storeDir,
                     progressCallback,
