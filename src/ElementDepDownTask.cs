@@ -68,8 +68,7 @@ namespace VLabResource
                 return false;
             }
 
-            bool b = mainEleDownTask.Start();
-            if (!b) return false;
+            if (!mainEleDownTask.Start()) return false;
 
             // The main task may finish or fail synchronously from its cache through the callbacks,
             // so State is checked again before it is set to Working.
@@ -188,8 +187,7 @@ namespace VLabResource
                                                     SubElesDownTask_OnFinishedCallback,
                                                     InvokeErrorCallback);
             current = subElesDownTask;
-            bool hr = current.Start();
-            if (hr)
+            if (current.Start())
             {
                 // The sub-task may already have finished, failed or been stopped synchronously; do
                 // not overwrite that state.

@@ -217,7 +217,6 @@ namespace VLabResource
             var reqLangTask = ModuleLanguageRequestTask.RequestLanguagePkg(context, priorityLevel, priority, timeOut, langRes, resAction);
 
             // 构建下载任务
-            bool isLangPkgForDrug = isForDrug;
             // The delegate decides whether the download is needed: true means the file is missing,
             // false means skip.
             var langPkgsTask = new LangPkgsDownTask(context, reqLangTask, new List<LanguageResItem>() { langRes }, timeOut, storeDir, isForDrug, () =>
@@ -229,7 +228,7 @@ namespace VLabResource
                 if (Directory.Exists(resUnzipDir) == false) return false;
 
                 string langFilePath = string.Empty;
-                if (isLangPkgForDrug)
+                if (isForDrug)
                 {
                     // Drug packs use their own file layout from NMDrugLanguagePkgHelper.
                     langFilePath = NMDrugLanguagePkgHelper.GetLanguagePkgFile(resUnzipDir, languageCode);

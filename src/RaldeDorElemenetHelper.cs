@@ -35,8 +35,7 @@ namespace VLabResource
             var content = GetLabObjContentFromFile(raldeDorFile);
             if (!string.IsNullOrEmpty(content))
             {
-                var jsonObj = JsonMapper.ToObject(content);
-                return jsonObj;
+                return JsonMapper.ToObject(content);
             }
             return null;
         }
@@ -46,8 +45,7 @@ namespace VLabResource
             // Example: storeDir "D:/res", equipName "Beaker" and suffix "_pc" give
             // "D:/res/Beaker_pc/Beaker.raldedor". The equipment name appears twice, once as part of
             // the folder name and once as the file name.
-            var raldedorFile = string.Format("{0}/{1}{2}/{3}.raldedor", storeDir, equipName, VLabPlatform.PlatformHelper.PublishStandalone, equipName);
-            return raldedorFile;
+            return string.Format("{0}/{1}{2}/{3}.raldedor", storeDir, equipName, VLabPlatform.PlatformHelper.PublishStandalone, equipName);
         }
 
         /// <summary>
@@ -204,8 +202,7 @@ namespace VLabResource
         {
             var namekey = Path.GetFileNameWithoutExtension(labFilePath);
             var path = AppDomain.CurrentDomain.BaseDirectory.Replace("\\", "/") + "/" + namekey + "/";
-            var raldedor = path.Replace("//", "/") + "main.raldedor";
-            return raldedor;
+            return path.Replace("//", "/") + "main.raldedor";
         }
 
         public static bool UnPackageLabZip(string zipFilePath)
