@@ -157,7 +157,7 @@ namespace VLabResource
             var languageCode = context.Config.LanguageCode;
 
             // 1. 默认语言是中文的时候， 不需要加载语言包
-            if (languageCode == "zh_CN")
+            if (languageCode == ResCoreConfig.LANG_CODE_ZH_CN)
             {
                 return;
             }

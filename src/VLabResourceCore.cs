@@ -2670,7 +2670,7 @@ namespace VLabResource
                 var extName = Path.GetExtension(url);
                 if (string.IsNullOrEmpty(extName))
                 {
-                    extName = ".lab";
+                    extName = RaldeDorElemenetHelper.LabExt;
                 }
                 fileName = string.Format("{0}{1}", md5Key, extName);
             }
