@@ -242,7 +242,7 @@ namespace VLabResource
                 }
                 catch (Exception ex)
                 {
-                    error = ex; ;
+                    error = ex;
                     return false;
                 }
             }

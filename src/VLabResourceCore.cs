@@ -72,7 +72,7 @@ namespace VLabResource
 
         #endregion
 
-        #region Construtor
+        #region Constructor
 
         public VLabResourceCore(ResCoreConfig resCenterConfig)
         {
@@ -1620,8 +1620,8 @@ namespace VLabResource
                 if (engDependencies != null && engDependencies.Count > 0)
                 {
                     // The inner request and download tasks get null callbacks. Progress,
-                    // completion and errors are reported only through the composite task built at
-                    // line 1579.
+                    // completion and errors are reported only through the composite task built
+                    // below.
                     var reqTask =
                         ModuleComponentRequestTask.RequestAllComponents(
                             this,
@@ -1880,7 +1880,8 @@ namespace VLabResource
                 );
 
             // The required count passed here is the number of requested codes. The classify
-            // download at line 1847 passes 0 because the result count is not known in advance.
+            // download in DownloadEquipmentsByClassifies passes 0 because the result count is
+            // not known in advance.
             var downTask =
                 CreateEquipmentsDownTask(
                     reqTask,
@@ -2677,7 +2678,7 @@ namespace VLabResource
             else
             { 
                 // This only runs when a fileName is given. For example, saveDir "D:/cw" with
-                // fileName "a.lab" gives saveDir "D:/cw/<key>/", and line 2564 then joins it as
+                // fileName "a.lab" gives saveDir "D:/cw/<key>/", and saveFile below joins it as
                 // "D:/cw/<key>//a.lab".
                 saveDir += string.Format("/{0}/", md5Key);
             }
