@@ -178,17 +178,15 @@ namespace VLabResource
         /// <summary>
         /// Lists the items with two spaces after each one, for example "a  b  ".
         /// </summary>
-        protected string GetNoRequestedDesc(string resType, ICollection<string> noRequesteItems)
+        protected string GetNoRequestedDesc(string resType, ICollection<string> noRequestedItems)
         {
             string noRequestedDesc = string.Empty;
-            foreach (var item in noRequesteItems)
+            foreach (var item in noRequestedItems)
             {
                 noRequestedDesc += string.Format("{0}  ", item);
             }
 
-            string error = string.Format("The expected {0} info not requested: {1}", resType, noRequestedDesc);
-
-            return error;
+            return string.Format("The expected {0} info not requested: {1}", resType, noRequestedDesc);
         }
 
         #endregion member function
