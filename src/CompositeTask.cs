@@ -28,6 +28,12 @@ namespace VLabResource
 
         private object locker = new object();
 
+        /// <summary>
+        /// Subtasks whose finished data has been taken in. A subtask turns Finished before its
+        /// handlers run, so its state alone would let the composite finish without that data.
+        /// </summary>
+        private HashSet<ITask> takenInTasks = new HashSet<ITask>();
+
         public CompositeTask(IVLabResContext context, Action<float> progressCallback = null, Action<object> finishedCallback = null, Action<ErrorInfo> errorCallback = null)
             : base(context, progressCallback, finishedCallback, errorCallback)
         {
@@ -83,7 +89,7 @@ namespace VLabResource
                 // these events, so a subtask added any other way is never counted. Subtasks finish
                 // on their own threads, so their finished data is taken in under the lock.
                 subTask.OnProgressCallback += SubTask_OnProgressCallback;
-                subTask.OnFinishedCallback += data => { lock (locker) { SubTask_OnFinishedCallback(data); } };
+                subTask.OnFinishedCallback += data => { lock (locker) { takenInTasks.Add(subTask); SubTask_OnFinishedCallback(data); } };
                 subTask.OnErrorCallback += SubTask_OnErrorCallback;
                 tasks.Add(subTask);
                 return true;
@@ -308,7 +314,7 @@ namespace VLabResource
                 int finishedCount = 0;
                 foreach (var subTask in tasks)
                 {
-                    if (subTask.State == TaskState.Finished || subTask.State == TaskState.Stop)
+                    if (takenInTasks.Contains(subTask) || subTask.State == TaskState.Stop)
                     {
                         finishedCount++;
                     }
